@@ -1,0 +1,21 @@
+namespace A1207AndroidApp.Utils
+{
+    /// <summary>
+    /// Request codes for activity results; the numbers are fixed, so keep them unique.
+    /// </summary>
+    public enum ActivityRequest
+    {
+        None = -1,
+        EnableBT = 1,
+        SelectGroup = 3,
+        SelectCell = 4,
+        SelectMaterial = 5,
+        SelectProbe = 6,
+        Calibration = 7,
+        Code = 8,
+        SelectFile = 9,
+        SelectBscan = 10,
+        SelectMap = 11,
+        View = 12
+    }
+}

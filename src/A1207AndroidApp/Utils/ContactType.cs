@@ -1,0 +1,11 @@
+namespace A1207AndroidApp.Utils
+{
+    /// <summary>
+    /// Probe contact levels; only the values 0 and 3 are defined.
+    /// </summary>
+    public enum ContactType
+    {
+        No = 0,
+        Strong = 3
+    }
+}

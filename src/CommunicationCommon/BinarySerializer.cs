@@ -1,0 +1,62 @@
+namespace CommunicationCommon;
+
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Converts between a class with sequential or explicit layout and its raw bytes; T must be
+/// marshalable, so it cannot be a plain struct here.
+/// </summary>
+public static class BinarySerializer<T> where T : class
+{
+  public static T FromByteArray(byte[] bytes)
+  {
+    IntPtr ptr = IntPtr.Zero;
+    try
+    {
+      // Получаем длину структуры, выясняем длину
+      int size = Marshal.SizeOf(typeof(T));
+      // Выделяем память, функция выделяет память из глобальной кучи,
+      // FreeHGlobal должна быть вызвана для высвобождения памяти
+      ptr = Marshal.AllocHGlobal(size);
+      // Копируем байты в созданную структуру
+      Marshal.Copy(bytes, 0, ptr, size);
+      // Маршалируем из неуправляемой памяти в управляемую переменную
+      object t_Obj = Marshal.PtrToStructure(ptr, typeof(T));
+      return (T)t_Obj;
+    }
+    finally
+    {
+      // Освобождаем память, высвобождается память, расположенная в куче,
+      // выделенная функцией AllocHGlobal
+      if (ptr != IntPtr.Zero)
+      {
+        Marshal.FreeHGlobal(ptr);
+      }
+    }
+  }
+
+  public static byte[] ToByteArray(T obj)
+  {
+    IntPtr ptr = IntPtr.Zero;
+    try
+    {
+      int size = Marshal.SizeOf(typeof(T));
+      ptr = Marshal.AllocHGlobal(size);
+      // Passing true frees any unmanaged fields of the block first; it is fresh here, so this
+      // relies on AllocHGlobal contents being harmless.
+      Marshal.StructureToPtr(obj, ptr, true);
+      // Маршалируем из неуправляемой памяти в управляемую
+      byte[] _return_Array = new byte[size];
+      Marshal.Copy(ptr, _return_Array, 0, size);
+      return _return_Array;
+    }
+    finally
+    {
+      if (ptr != IntPtr.Zero)
+      {
+        Marshal.FreeHGlobal(ptr);
+      }
+    }
+  }
+}
