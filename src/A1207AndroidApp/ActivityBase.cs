@@ -7,7 +7,6 @@ using AndroidX.AppCompat.App;
 
 using A1207AndroidApp.Utils;
 using Android.Content;
-using A1207AndroidApp.Core;
 using Android.Media;
 
 namespace A1207AndroidApp
@@ -39,7 +38,7 @@ namespace A1207AndroidApp
                 return;
             }
 
-            AppSettings.Init(this, Resource.Style.Theme_A1207AndroidApp);
+            AppSettings.Init(this, Resource.Xml.preferences);
         }
 
         protected override void AttachBaseContext(Context newBase)

@@ -38,7 +38,7 @@ namespace A1207AndroidApp
 
         public static Material Material
         {
-            get => SettingsHelper.GetStringAs(PREF_MATERIAL, Material.DefaultMaterial);
+            get => SettingsHelper.GetStringAs<Material>(PREF_MATERIAL, Material.DefaultMaterial);
             set => SettingsHelper.SetString(PREF_MATERIAL, value);
         }
 

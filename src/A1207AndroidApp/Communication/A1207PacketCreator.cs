@@ -1,6 +1,6 @@
 using A1207AndroidApp.Utils;
 using System;
-using static A1207AndroidApp.Communication.A1207Packet;
+using A1207Packet;
 
 namespace A1207AndroidApp.Communication
 {

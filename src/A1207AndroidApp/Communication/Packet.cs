@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
-using static A1207AndroidApp.Communication.A1207Packet;
+using A1207Packet;
 
 namespace A1207AndroidApp.Communication
 {

@@ -9,6 +9,8 @@ using Android.Util;
 using AndroidX.Preference;
 using AndroidX.Core.Content;
 
+using Java.Interop;
+
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
@@ -16,6 +18,7 @@ using OxyPlot.Annotations;
 using OxyPlot.Xamarin.Android;
 
 using A1207AndroidApp.Utils;
+using PlotType = A1207AndroidApp.Utils.PlotType;
 
 namespace A1207AndroidApp.Controls
 {

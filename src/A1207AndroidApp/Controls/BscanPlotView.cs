@@ -21,6 +21,7 @@ using OxyPlot.Xamarin.Android;
 
 using A1207AndroidApp.Measures;
 using A1207AndroidApp.Utils;
+using PlotType = A1207AndroidApp.Utils.PlotType;
 
 #endregion
 

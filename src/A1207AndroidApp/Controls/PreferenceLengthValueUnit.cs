@@ -62,13 +62,13 @@ namespace A1207AndroidApp.Controls
             {
                 // The stored millimetre text is converted to the display unit on read, so callers
                 // see the user's unit.
-                double number = MathHelper.NumberFromString(base.Text, 0);
+                double number = MathHelper.NumberFromString(base.Text, 0d);
                 string value = MathHelper.FormatMeasureValueAuto(number, AppSettings.Unit);
                 return value;
             }
             set
             {
-                double num = MathHelper.NumberFromString(value, 0);
+                double num = MathHelper.NumberFromString(value, 0d);
                 // During the initial preferences setup the incoming value is already in
                 // millimetres and is stored as is; otherwise it is converted back from the display
                 // unit first.

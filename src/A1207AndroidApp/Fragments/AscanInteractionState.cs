@@ -5,47 +5,6 @@ using Android.Widget;
 namespace A1207AndroidApp.Fragments
 {
     /// <summary>
-    /// Represents the A-Scan plot interaction state type.
-    /// </summary>
-    public enum AscanInteractionType
-    {
-        /// <summary>
-        /// Represents the pan and scale state for A-Scan plot and heightmap.
-        /// </summary>
-        Zoom,
-
-        /// <summary>
-        /// Represents the grid creation state for A-Scan plot.
-        /// </summary>
-        DacEditing,
-
-        /// <summary>
-        /// Represents the Area X state for A-Scan plot.
-        /// </summary>
-        AreaX,
-
-        /// <summary>
-        /// Represents the Area Y state for A-Scan plot.
-        /// </summary>
-        AreaY,
-
-        /// <summary>
-        /// Represents the Reference Pulse state for A-Scan plot.
-        /// </summary>
-        ReferencePulse,
-
-        /// <summary>
-        /// Represents the Survey Level state for A-Scan plot.
-        /// </summary>
-        SurveyLevel,
-
-        /// <summary>
-        /// Represents the Repetition Interval state for A-Scan plot.
-        /// </summary>
-        RepetitionInterval
-    }
-
-    /// <summary>
     /// Represents the state of the A-Scan plot interaction type.
     /// </summary>
     public class AscanInteractionState

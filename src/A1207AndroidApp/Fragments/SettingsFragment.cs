@@ -271,6 +271,9 @@ namespace A1207AndroidApp.Fragments
 		{
 			SetSoundSpeedSummary(AppSettings.Velocity);
 
+			if(_gainPreference == null)
+				return;
+
 			// Writing values back to preferences while the listener is registered can call
 			// OnSharedPreferenceChanged again.
 			_gainPreference.Text	= AppSettings.Gain.ToString() ?? "";
@@ -353,6 +356,11 @@ namespace A1207AndroidApp.Fragments
 		// ReSharper disable once UnusedParameter.Local
 		private void OnVersionPreferenceClick(object sender, Preference.PreferenceClickEventArgs preferenceClickEventArgs)
 		{
+			if(++_clicks != MAX_CLICKS || AppSettings.IsDeveloperPreferencesVisible)
+				return;
+
+			AppSettings.IsDeveloperPreferencesVisible = true;
+			PreferenceScreen.AddPreference(_developerCategory);
 		}
 
 

@@ -6,6 +6,7 @@ namespace A1207AndroidApp.Utils
     public enum ContactType
     {
         No = 0,
+        NotEnough = 1,
         Strong = 3
     }
 }

@@ -4,7 +4,6 @@ using AndroidX.Fragment.App;
 using A1207AndroidApp.Measures;
 using Resource = A1207AndroidApp.Resource;
 using Android.Views;
-using AndroidApp;
 
 namespace A1207AndroidApp.Utils
 {
@@ -195,7 +194,7 @@ namespace A1207AndroidApp.Utils
         /// <summary>
         /// Speed units are expressed per microsecond for both unit systems.
         /// </summary>
-        public static string GetSpeedUnitText(Context context, MeasureUnit unit)
+        public static string GetSpeedUnitText(this Context context, MeasureUnit unit)
         {
             switch (unit)
             {

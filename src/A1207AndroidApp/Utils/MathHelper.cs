@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace A1207AndroidApp.Utils
 {
-    public class MathHelper
+    public static class MathHelper
     {
         /// <summary>
         /// float.Epsilon is about 1.4e-45, so Equal is nearly an exact comparison.
@@ -23,7 +23,7 @@ namespace A1207AndroidApp.Utils
         /// get three decimals, and the rest get "00.00", so 5.1 becomes "05.10". Current-culture
         /// commas are swapped for dots.
         /// </summary>
-        public static string FormatCounter(double val, MeasureUnit unit = MeasureUnit.Mm)
+        public static string FormatCounter(this double val, MeasureUnit unit = MeasureUnit.Mm)
         {
             /*
              * Кому-то может показаться странным, но функция маскирует возможность использования настройки в дюймах.
@@ -81,7 +81,7 @@ namespace A1207AndroidApp.Utils
             return unit != MeasureUnit.Inch ? FormatNumber(value, 1) : FormatNumber(MmToInch(value), 2);
         }
 
-        public static string FormatThicknessAuto(double value, MeasureUnit unit = MeasureUnit.Mm) //форматирует число и округляет 
+        public static string FormatThicknessAuto(this double value, MeasureUnit unit = MeasureUnit.Mm) //форматирует число и округляет 
         {
             // The value is rounded in millimetres before converting to inches, and two decimals
             // are always printed, so the added 0.01 is visible in mm.
@@ -98,7 +98,7 @@ namespace A1207AndroidApp.Utils
         /// <summary>
         /// For example, 5900 prints as "5900" in mm, and in inches as 0.2323 with four decimals.
         /// </summary>
-        public static string FormatSpeedAuto(double value, MeasureUnit unit)
+        public static string FormatSpeedAuto(this double value, MeasureUnit unit)
         {
             return unit != MeasureUnit.Inch ? FormatNumber(value, 0) : FormatNumber(VelocityMetricToAmerican(value), 4);
         }
@@ -262,7 +262,7 @@ namespace A1207AndroidApp.Utils
             return value / 25.4;
         }
 
-        public static double InchToMm(double value)
+        public static double InchToMm(this double value)
         {
             return value * 25.4;
         }
@@ -272,17 +272,19 @@ namespace A1207AndroidApp.Utils
             return value / 25400.0;
         }
 
-        public static double VelocityAmericanToMetric(double value)
+        public static double VelocityAmericanToMetric(this double value)
         {
             return value * 25400.0;
         }
 
-        public static double ToMeasureValue(double value, MeasureUnit mu = MeasureUnit.Mm)
+        public static double VelocityAmericanToMetric(this float value) => VelocityAmericanToMetric((double)value);
+
+        public static double ToMeasureValue(this double value, MeasureUnit mu = MeasureUnit.Mm)
         {
             return mu != MeasureUnit.Inch ? value : MmToInch(value);
         }
 
-        public static double ToMeasureValueRevert(double value, MeasureUnit mu = MeasureUnit.Mm)
+        public static double ToMeasureValueRevert(this double value, MeasureUnit mu = MeasureUnit.Mm)
         {
             return mu != MeasureUnit.Inch ? value : InchToMm(value);
         }
@@ -296,7 +298,7 @@ namespace A1207AndroidApp.Utils
         /// For example, 10 mm at a velocity of 5900 gives 0.01 * 1e8 / 5900 = 169.49, which rounds
         /// to 169 samples.
         /// </summary>
-        public static double MmToSample(double value, double velocity)
+        public static double MmToSample(this double value, double velocity)
         {
             var meters = value / 1000.0;
             return Math.Round((meters * 50000000.0 * 2.0) / velocity);
@@ -306,7 +308,7 @@ namespace A1207AndroidApp.Utils
         /// This is the inverse of MmToSample without rounding. For example, 169 samples at 5900
         /// gives 9.971 mm.
         /// </summary>
-        public static double SampleToMm(double sample, double velocity)
+        public static double SampleToMm(this double sample, double velocity)
         {
             double val = sample * velocity;
             double Mlen = val / 100000000.0;
@@ -314,15 +316,19 @@ namespace A1207AndroidApp.Utils
             return Mlen * 1000.0;
         }
 
+        public static double SampleToMm(this int sample, double velocity) => SampleToMm((double)sample, velocity);
+
         public static double SampleToInch(double sample, double velocity)
         {
             return MmToInch(SampleToMm(sample, velocity));
         }
 
-        public static double SampleValueToPercent(double value)
+        public static double SampleValueToPercent(this double value)
         {
             return value / 512.0 * 100;
         }
+
+        public static double SampleValueToPercent(this short value) => SampleValueToPercent((double)value);
 
         public static double PercentToSampleValue(double value)
         {
@@ -358,7 +364,7 @@ namespace A1207AndroidApp.Utils
         }
 
         //для новых толщиномеров
-        public static double RoundThickness(double value)
+        public static double RoundThickness(this double value)
         {
             // Values under 10 keep hundredths and values from 10 up keep tenths. For example,
             // 3.14159 becomes 31415.9, then 3142, then 314, and finally 3.14. The choice depends
