@@ -313,7 +313,8 @@ namespace A1207AndroidApp
                 // Entries are split on '_' and indexed [0] and [1], so each one must contain an
                 // underscore or the exact-match pass throws.
                 var allLocales = activity.Resources.GetStringArray(Resource.Array.setting_application_language_entryValues);
-                Java.Util.Locale locale = Java.Util.Locale.Default;
+                // The phone's locale: LocaleHelper has already set the default one from the stored language.
+                Java.Util.Locale locale = Android.Content.Res.Resources.System.Configuration.Locale;
                 bool isSuccessfullCheck = false;
                 // First pass looks for both language and country matching the system locale, such
                 // as an entry "en_US" for the locale en-US.

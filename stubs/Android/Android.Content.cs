@@ -322,6 +322,9 @@ namespace Android.Content.Res
 
         public Configuration Configuration { get; private set; }
 
+        // The system's resources: their configuration holds the phone's own locale, whatever the app set as default.
+        public static Resources System => new Resources(new Configuration { Locale = Phone.SystemLocale });
+
         public Android.Util.DisplayMetrics DisplayMetrics => new Android.Util.DisplayMetrics();
 
         internal Java.Util.Locale Locale => Configuration.Locale ?? Java.Util.Locale.Default;

@@ -29,6 +29,9 @@ namespace Android.Platform
 
         public static string DataDir { get; set; } = "data";
 
+        // The phone's language and country, as set in its system settings; each launch of the app starts with it.
+        public static Java.Util.Locale SystemLocale { get; set; } = new Java.Util.Locale("en", "US");
+
         internal static Assembly App { get; private set; }
 
         internal static string PackageName { get; private set; } = "app";
@@ -57,10 +60,10 @@ namespace Android.Platform
                     LoadingTexts.Clear();
                 PendingPicker = null;
                 SharedPreferences.Reset();
-                Java.Util.Locale.Default = new Java.Util.Locale("en", "US");
                 Android.Bluetooth.BluetoothAdapter.DefaultAdapter.IsEnabled = true;
                 Android.Bluetooth.RemotePeers.RefuseNextEnable = false;
             }
+            Java.Util.Locale.Default = SystemLocale;
             App = app;
             Directory.CreateDirectory(DataDir);
             ResourceTable.Load(app);
