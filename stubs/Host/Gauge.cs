@@ -17,7 +17,8 @@ namespace A1207.Host
     {
         public static string DefaultFile => Path.Combine(AppContext.BaseDirectory, "gauges.txt");
 
-        internal static bool BluetoothOn { get; private set; } = true;
+        // The phone's radio, which the enable request may switch back on as well as `bluetooth on`.
+        internal static bool BluetoothOn => BluetoothAdapter.DefaultAdapter.IsEnabled;
 
         /// <summary>
         /// One device a line: name address paired|le thickness_mm velocity_m_s contact(on|off)
@@ -85,12 +86,10 @@ namespace A1207.Host
             switch (value)
             {
                 case "on":
-                    BluetoothOn = true;
                     RemotePeers.SetEnabled(true);
                     break;
                 case "off":
                     // The phone's radio goes off, so every open link breaks.
-                    BluetoothOn = false;
                     foreach (IRemotePeer peer in RemotePeers.All)
                     {
                         (peer as Gauge)?.DropLinks();
@@ -121,6 +120,7 @@ namespace A1207.Host
         public static readonly Guid DataCharacteristic = new Guid("6E400003-B5A3-F393-E0A9-E50E24DCCA9E");
 
         private readonly List<GaugeLink> _links = new List<GaugeLink>();
+        private int _settingsReceived;
 
         public Gauge(string name, string address, bool bonded)
         {
@@ -145,6 +145,10 @@ namespace A1207.Host
         public bool Contact { get; private set; }
         public int Battery { get; private set; }
         public bool DualProbe { get; init; }
+
+        // Read by tests only: the last settings frame the app wrote on any link, and how many.
+        public BT_Parameters LastSettings { get; private set; }
+        public int SettingsReceived => _settingsReceived;
 
         public IPeerLink Open(Guid service)
         {
@@ -189,6 +193,12 @@ namespace A1207.Host
                     throw new FormatException("unknown gauge property " + property);
             }
             return Name + " " + Address + " " + property + " " + value;
+        }
+
+        internal void Received(BT_Parameters settings)
+        {
+            LastSettings = settings;
+            Interlocked.Increment(ref _settingsReceived);
         }
 
         internal void Remove(GaugeLink link)
@@ -287,6 +297,7 @@ namespace A1207.Host
                         return;
                     }
                     _settings = BinarySerializer<BT_Parameters>.FromByteArray(_input.GetRange(0, GaugeFrames.HeaderLength).ToArray());
+                    _gauge.Received(_settings);
                     _input.RemoveRange(0, GaugeFrames.HeaderLength);
                 }
             }
