@@ -30,7 +30,14 @@ namespace Android.Platform
         public static string DataDir { get; set; } = "data";
 
         // The phone's language and country, as set in its system settings; each launch of the app starts with it.
-        public static Java.Util.Locale SystemLocale { get; set; } = new Java.Util.Locale("en", "US");
+        // The machine's LANG (e.g. ru_RU.UTF-8) sets it; without one the phone speaks en_US.
+        public static Java.Util.Locale SystemLocale { get; set; } = LocaleOf(System.Environment.GetEnvironmentVariable("LANG"));
+
+        private static Java.Util.Locale LocaleOf(string lang)
+        {
+            var parts = (lang ?? "").Split('.')[0].Split('_');
+            return parts.Length == 2 && parts[0].Length == 2 ? new Java.Util.Locale(parts[0], parts[1]) : new Java.Util.Locale("en", "US");
+        }
 
         internal static Assembly App { get; private set; }
 
