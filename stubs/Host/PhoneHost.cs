@@ -34,7 +34,14 @@ namespace A1207.Host
         public bool Quitted { get; private set; }
 
         // The app's assembly: the one beside the host, built on Mono.Android, whose classes carry [Activity(MainLauncher = true)].
+        // Each start loads it afresh, as a new process would, so no static of a former launch (ApplicationCore.CurrentData) is kept.
         private static Assembly FindApp()
+        {
+            var fresh = new System.Runtime.Loader.AssemblyLoadContext("app");
+            return fresh.LoadFromAssemblyPath(FindAppFile());
+        }
+
+        private static string FindAppFile()
         {
             foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
             {
@@ -52,7 +59,7 @@ namespace A1207.Host
                 var assembly = Assembly.Load(name);
                 if (assembly.GetReferencedAssemblies().Any(r => r.Name == "Mono.Android")
                     && assembly.GetTypes().Any(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true))
-                    return assembly;
+                    return file;
             }
             throw new InvalidOperationException("no app with an [Activity(MainLauncher = true)] class beside the host");
         }
