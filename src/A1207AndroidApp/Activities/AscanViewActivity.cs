@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using A1207AndroidApp.Communication;
 using A1207AndroidApp.Controls;
 using A1207AndroidApp.Fragments;
@@ -84,13 +85,15 @@ namespace A1207AndroidApp.Activities
                 var packet = LoadPacket(cell);
                 if (packet != null)
                 {
+                    // The packet gives x in the unit it was saved in; the axis is in the current unit.
+                    DataPoint InUnit(DataPoint p) => new DataPoint(p.X.ToMeasureValueRevert(packet.Unit).ToMeasureValue(unit), p.Y);
                     _plot.SetVectorOffset(packet.Offset_Old);
-                    points = packet.GetAscanPoints(double.MinValue, double.MaxValue);
+                    points = packet.GetAscanPoints(double.MinValue, double.MaxValue).Select(InUnit).ToList();
 
                     var marker = packet.GetVisualThickness(cell.Value);
                     if (!marker.Equals(DataPoint.Undefined))
                     {
-                        markers.Add(marker);
+                        markers.Add(InUnit(marker));
                     }
                 }
             }
