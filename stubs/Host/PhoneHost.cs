@@ -66,6 +66,9 @@ namespace A1207.Host
 
         public void Start()
         {
+            // Crashes of a former launch (its threads ending after quit) are not this launch's.
+            lock (Phone.Crashes)
+                _crashesShown = Phone.Crashes.Count;
             Gauges.Load(_gauges);
             Phone.Start(FindApp());
             Phone.Settle();
