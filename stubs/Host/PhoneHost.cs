@@ -34,7 +34,14 @@ namespace A1207.Host
         public bool Quitted { get; private set; }
 
         // The app's assembly: the one beside the host, built on Mono.Android, whose classes carry [Activity(MainLauncher = true)].
+        // Each start loads it afresh, as a new process would, so no static of a former launch (ApplicationCore.CurrentData) is kept.
         private static Assembly FindApp()
+        {
+            var fresh = new System.Runtime.Loader.AssemblyLoadContext("app");
+            return fresh.LoadFromAssemblyPath(FindAppFile());
+        }
+
+        private static string FindAppFile()
         {
             foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
             {
@@ -52,13 +59,16 @@ namespace A1207.Host
                 var assembly = Assembly.Load(name);
                 if (assembly.GetReferencedAssemblies().Any(r => r.Name == "Mono.Android")
                     && assembly.GetTypes().Any(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true))
-                    return assembly;
+                    return file;
             }
             throw new InvalidOperationException("no app with an [Activity(MainLauncher = true)] class beside the host");
         }
 
         public void Start()
         {
+            // Crashes of a former launch (its threads ending after quit) are not this launch's.
+            lock (Phone.Crashes)
+                _crashesShown = Phone.Crashes.Count;
             Gauges.Load(_gauges);
             Phone.Start(FindApp());
             Phone.Settle();
