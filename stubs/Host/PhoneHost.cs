@@ -59,6 +59,10 @@ namespace A1207.Host
 
         public void Start()
         {
+            // A test runner drives the host from a pool thread that sleeps through `wait`; the app's
+            // timers and work items need pool threads of their own, as on a phone.
+            ThreadPool.GetMinThreads(out int workers, out int io);
+            ThreadPool.SetMinThreads(Math.Max(workers, 8), io);
             Gauges.Load(_gauges);
             Phone.Start(FindApp());
             Phone.Settle();
