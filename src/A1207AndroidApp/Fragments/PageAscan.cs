@@ -124,7 +124,7 @@ namespace A1207AndroidApp.Fragments
                     if (!marker.Equals(DataPoint.Undefined))
                     {
                         markers.Add(marker);
-                        resultX = marker.X;
+                        resultX = marker.X.ToMeasureValueRevert(packet.Unit);
                     }
                 }
             }
