@@ -69,6 +69,10 @@ namespace A1207.Host
             // Crashes of a former launch (its threads ending after quit) are not this launch's.
             lock (Phone.Crashes)
                 _crashesShown = Phone.Crashes.Count;
+            // A test runner drives the host from a pool thread that sleeps through `wait`; the app's
+            // timers and work items need pool threads of their own, as on a phone.
+            ThreadPool.GetMinThreads(out int workers, out int io);
+            ThreadPool.SetMinThreads(Math.Max(workers, 8), io);
             Gauges.Load(_gauges);
             Phone.Start(FindApp());
             Phone.Settle();
