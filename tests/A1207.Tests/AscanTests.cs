@@ -24,23 +24,12 @@ namespace A1207.Tests
             return xs.Average() / bitmap.Width;
         }
 
-        // A save runs on a pool thread: lets frames flow until the folder holds that many files (up to 5 s).
-        internal static string[] FilesWritten(HostedApp app, string folder, string pattern, int count)
-        {
-            string dir = Path.Combine(app.SdCard, "A1207", folder);
-            for (int i = 0; i < 25 && !(Directory.Exists(dir) && Directory.GetFiles(dir, pattern).Length >= count); i++)
-            {
-                app.Run("wait 200");
-            }
-            return Directory.GetFiles(dir, pattern).Select(Path.GetFileName).OrderBy(f => f).ToArray();
-        }
-
         private static double Reading(string screen) =>
             double.Parse(Regex.Match(screen, "textResultValue TextView \"([0-9.]+)\"").Groups[1].Value, CultureInfo.InvariantCulture);
 
         private static BT_Parameters SavedFrame(HostedApp app)
         {
-            string bin = Path.Combine(app.SdCard, "A1207", "ascans", FilesWritten(app, "ascans", "1*", 2).First());
+            string bin = Path.Combine(app.SdCard, "A1207", "ascans", app.FilesWritten("ascans", "1*", 2).First());
             return BinarySerializer<BT_Parameters>.FromByteArray(File.ReadAllBytes(bin).Take(100).ToArray());
         }
 
@@ -144,7 +133,7 @@ namespace A1207.Tests
             string frozen = app.Run("longtap ascan_value", "tap buttonResetGate", "show", "longtap ascan_value", "wait 300");
             string first = app.Run("tap buttonResetGate", "show");
             app.Run("dialog positive");
-            string[] files = FilesWritten(app, "ascans", "1*", 2);
+            string[] files = app.FilesWritten("ascans", "1*", 2);
             string second = app.Run("wait 200", "tap buttonResetGate", "show", "dialog negative");
             string cells = app.Run("tap image_tab_digit", "wait 300", "show");
 

@@ -44,7 +44,7 @@ namespace A1207.Tests
             app.Run("tap button_bscan_write", "wait 300");
             Assert.False(Directory.Exists(bscans));
             app.Run("tap button_bscan_startstop", "wait 800", "tap button_bscan_startstop", "tap button_bscan_write");
-            string[] saved = AscanTests.FilesWritten(app, "bscans", "*", 2);
+            string[] saved = app.FilesWritten("bscans", "*", 2);
             string cleared = app.Run("longtap button_bscan_write", "dialog item 0", "show");
             string viewer = app.Run("longtap button_bscan_write", "dialog item 1", "tap button_delete_bscan", "show");
             string shown = app.Run("item listview_bscans 0", "tap button_delete_bscan", "show");

@@ -111,8 +111,12 @@ namespace A1207.Tests
             using var app = new HostedApp();
             string png = Path.Combine(app.DataDir, "plot.png");
             app.Run("item listview_devices_list 0", "wait 800", "tap image_tab_ascan", "wait 400",
-                "tap buttonResetGate", "dialog positive", "wait 600", "gauge " + Gauge + " thickness 30", "wait 1000",
-                "tap buttonResetGate", "dialog positive", "wait 600", "tap image_tab_digit");
+                "tap buttonResetGate", "dialog positive");
+            app.FilesWritten("ascans", "*.png", 1);
+            // File names are seconds: the second save is a second later.
+            app.Run("gauge " + Gauge + " thickness 30", "wait 1000", "tap buttonResetGate", "dialog positive");
+            app.FilesWritten("ascans", "*.png", 2);
+            app.Run("tap image_tab_digit");
 
             string screen = app.Run("tap image_menu_cell", "tap button_ascan", "show", "screenshot plot_ascan " + png);
             Assert.Contains("activity: AscanViewActivity", screen);

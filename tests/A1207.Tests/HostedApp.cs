@@ -34,6 +34,21 @@ namespace A1207.Tests
             return text;
         }
 
+        /// <summary>
+        /// A save runs on a pool thread: lets frames flow until sdcard/A1207/folder holds that many
+        /// files (up to 5 s) and the save has ended.
+        /// </summary>
+        public string[] FilesWritten(string folder, string pattern, int count)
+        {
+            string dir = Path.Combine(SdCard, "A1207", folder);
+            for (int i = 0; i < 25 && !(Directory.Exists(dir) && Directory.GetFiles(dir, pattern).Length >= count); i++)
+            {
+                Run("wait 200");
+            }
+            Run("wait 200");
+            return Directory.GetFiles(dir, pattern).Select(Path.GetFileName).OrderBy(f => f).ToArray();
+        }
+
         public void Dispose()
         {
             if (!Phone.Quitted)

@@ -15,9 +15,8 @@ namespace A1207.Tests
         // Saves the A-scan measurement shown now; returns the saved frame's path relative to the sdcard.
         private static string SaveAscan(HostedApp app)
         {
-            app.Run("tap image_tab_ascan", "wait 400", "tap buttonResetGate", "dialog positive", "wait 500");
-            string file = Directory.GetFiles(Path.Combine(app.SdCard, "A1207", "ascans"), "*.bin").Single();
-            return Path.GetRelativePath(app.SdCard, file);
+            app.Run("tap image_tab_ascan", "wait 400", "tap buttonResetGate", "dialog positive");
+            return Path.Combine("A1207", "ascans", app.FilesWritten("ascans", "*.bin", 1).Single());
         }
 
         [Fact]
