@@ -1,7 +1,7 @@
 namespace A1207AndroidApp.Utils
 {
     /// <summary>
-    /// Probe contact levels; only the values 0 and 3 are defined.
+    /// Probe contact levels.
     /// </summary>
     public enum ContactType
     {
