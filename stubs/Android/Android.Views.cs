@@ -138,6 +138,12 @@ namespace Android.Views
 
         public virtual bool PerformClick() => CallOnClick();
 
+        public bool Post(Action action)
+        {
+            Phone.Post(action);
+            return true;
+        }
+
         public bool CallOnClick()
         {
             if (Click != null)

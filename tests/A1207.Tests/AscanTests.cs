@@ -64,6 +64,19 @@ namespace A1207.Tests
         }
 
         [Fact]
+        public void AFifthOfAnInchWindowIsDrawn()
+        {
+            using var app = new HostedApp();
+            string png = Path.Combine(app.DataDir, "plot.png");
+
+            // 0.2 in: steps of 0.08 in give too few ticks and 0.02 in too many.
+            app.Run(Connect, "wait 800", "tap image_tab_settings", "pref pref_measure_unit 2", "pref pref_ascan_length 0.2",
+                "tap image_tab_ascan", "wait 500", "screenshot plot_ascan " + png);
+
+            Assert.InRange(MarkerAt(png), 0.45, 0.52);
+        }
+
+        [Fact]
         public void KeypadAndPlotGesturesInManualModeReachTheGauge()
         {
             using var app = new HostedApp();

@@ -22,6 +22,11 @@ namespace A1207.Tests
             // Ten readings a second: reading 5 (x = 91 + 11.6 px a reading) is still 10 mm, reading 15 is 12 mm.
             string cursor = app.Run("touch bscan_plot longpress 149 400", "show");
             string moved = app.Run(Enumerable.Repeat("tap button_bscan_right", 10).Append("show").ToArray());
+            // A press released off the arrow ends there: the cursor does not run on to the scan's start.
+            string released = app.Run("touch button_bscan_left drag 48 48 400 48", "wait 1000", "show");
+            // A language change recreates the page while it records: recording ends with the old page.
+            string recreated = app.Run("tap button_bscan_startstop", "tap image_tab_settings", "pref pref_app_language ru_RU",
+                "wait 500", "tap image_tab_bscan", "show");
 
             Assert.Contains("label_bscan_max_value TextView \"0.00\"", noContact);
             Assert.Contains("button_bscan_startstop ImageButton image=button_keypad_pause", noContact);
@@ -31,6 +36,8 @@ namespace A1207.Tests
             Assert.Contains("button_bscan_cursor CheckedButton image=button_keypad_cursor_on checked", cursor);
             Assert.Contains("label_bscan_result_value TextView \"10.01\"", cursor);
             Assert.Contains("label_bscan_result_value TextView \"12.01\"", moved);
+            Assert.Contains("label_bscan_result_value TextView \"12.01\"", released);
+            Assert.Contains("button_bscan_startstop ImageButton image=button_keypad_play", recreated);
         }
 
         [Fact]

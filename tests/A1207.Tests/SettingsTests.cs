@@ -61,6 +61,10 @@ namespace A1207.Tests
             string outOfRange = app.Run("type editMaterialName lead", "type editMaterialValue 12000", "dialog positive", "show");
             Assert.Contains("editMaterialValue EditNumber \"12000\" error=\"Velocity must be from 1000 to 9999 m/s\"", outOfRange);
 
+            // A zero typed after the point stays, on the way to a value such as 2160.05.
+            string decimals = app.Run("type editMaterialValue 2160.0", "show");
+            Assert.Contains("editMaterialValue EditNumber \"2160.0\"", decimals);
+
             string list = app.Run("type editMaterialValue 2160", "dialog positive", "item listMaterial 9", "tap imageMenu",
                 "tap edit", "type editMaterialValue 2200", "dialog positive", "tap imageMenu", "tap apply", "show");
             Assert.Contains("row 9: \"Lead\" \"2200 m/s\" (highlighted)", list);

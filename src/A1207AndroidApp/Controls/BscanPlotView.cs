@@ -837,6 +837,7 @@ namespace A1207AndroidApp.Controls
                 _data.RemoveSeries(Model);
                 _data.InitializeSeries(Colors);
                 _data.AddSeries(Model);
+                InitDataSeriesFromBscanData();
             }
         }
 

@@ -24,8 +24,7 @@ namespace A1207AndroidApp.Controls
         public event EventHandler CheckedChanged;
 
         /// <summary>
-        /// Single checked state merged into the drawable state; it is merged always, regardless of
-        /// Checked.
+        /// Single checked state merged into the drawable state while Checked.
         /// </summary>
         protected static int[] StateChecked = {Android.Resource.Attribute.StateChecked};
 
@@ -53,7 +52,7 @@ namespace A1207AndroidApp.Controls
         {
         }
 
-        public CheckedButton(Context context) : base(context)
+        public CheckedButton(Context context) : this(context, null)
         {
         }
 
@@ -77,7 +76,8 @@ namespace A1207AndroidApp.Controls
         {
             // One extra slot is reserved for the merged checked state.
             int[] drawableState = base.OnCreateDrawableState(extraSpace + 1);
-            View.MergeDrawableStates(drawableState, StateChecked);
+            if (Checked)
+                View.MergeDrawableStates(drawableState, StateChecked);
 
             return drawableState;
         }
@@ -90,8 +90,7 @@ namespace A1207AndroidApp.Controls
         public override bool PerformClick()
         {
             Toggle();
-            // Vibrates unconditionally; the vibrator is null unless inflated from XML, so such
-            // instances throw here.
+            // Vibrates unconditionally; both public constructors get the vibrator.
             PerformVibrate();
             return base.PerformClick();
         }

@@ -19,8 +19,9 @@ namespace A1207AndroidApp.Controls
 
     public DisablableViewPager(Context context, IAttributeSet attrs) : base(context, attrs)
     {
-      // The styled attributes are obtained but never used or recycled.
+      // The styled attributes are obtained but never used; they are recycled at once.
       var a = context.Theme.ObtainStyledAttributes(attrs, Resource.Styleable.ViewPager, 0, 0);
+      a.Recycle();
     }
 
     public override bool OnInterceptTouchEvent(MotionEvent ev)

@@ -84,6 +84,7 @@ namespace A1207AndroidApp.Controls
 
 			// The search starts at index 5 (20 mm or 0.8 in) and walks toward 3 to 7 ticks.
 			int		nStart		= 5;	//Index 3 - 5, начинать нужно с более редкого значения				 
+			int		nFirst		= nStart;
 
 			MeasureUnit unit = AppSettings.Unit;
 
@@ -95,12 +96,14 @@ namespace A1207AndroidApp.Controls
 			double dStep	= steps[nStart];
 			int nCount		= (int)(dRange / dStep);
 
-			// This can loop forever if the tick count jumps from below 3 to above 7 between
-			// neighbouring steps.
+			// Where the tick count jumps from below 3 to above 7 between neighbouring steps (0.08
+			// and 0.02 in), the finer step is kept, as stepping back up would loop forever.
 			while((nCount < nMin) || (nCount > nMax))
 			{
 				if(nCount > nMax)
 				{
+					if(nStart < nFirst)
+						return dStep;
 					nStart++;
 					// At either end of the table the last step is kept even if the count is
 					// outside 3 to 7.

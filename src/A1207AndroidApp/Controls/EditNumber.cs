@@ -172,9 +172,11 @@ namespace A1207AndroidApp.Controls
 
                 Value = number;
 
-                // "F" + Decimals pads or rounds, e.g. 2.345 with Decimals 2 gives "2.35"; the
+                // "F" + Decimals pads or rounds, e.g. 2.345 with Decimals 2 gives "2.35". Without a
+                // fixed count the decimals typed are kept, so "1.0" stays on the way to "1.05". The
                 // comma replace keeps the point form.
-                string text = number.ToString(Decimals >= 0 ? "F" + Decimals : "", CultureInfo.InvariantCulture).Replace(",", ".");
+                string format = Decimals >= 0 ? "F" + Decimals : source.Contains(".") ? "F" + (source.Length - 1 - source.IndexOf('.')) : "";
+                string text = number.ToString(format, CultureInfo.InvariantCulture).Replace(",", ".");
 
                 // Keeps a trailing point the user just typed, otherwise "5." would be reformatted
                 // to "5" and the point could never be entered.

@@ -49,10 +49,10 @@ namespace A1207AndroidApp.Controls
         /// <param name="attrs"></param>
         public EditTextPreference(Context context, IAttributeSet attrs) : base(context, attrs)
         {
-            // Only the XML constructor keeps the pattern; with the others the cache stays null and
-            // the base summary is used unchanged.
+            // Only the XML constructor keeps the pattern; with the others, or with no summary in
+            // XML, the cache stays null and the base summary is used unchanged.
             PreferenceChange += OnPreferenceChange;
-            _summaryFormatted = new Java.Lang.String(Summary);
+            _summaryFormatted = base.SummaryFormatted;
         }
 
         /// <summary>
@@ -106,7 +106,9 @@ namespace A1207AndroidApp.Controls
         private void OnPreferenceChange(object sender, PreferenceChangeEventArgs preferenceChangeEventArgs)
         {
             string text = preferenceChangeEventArgs.NewValue.ToString();
-            // Throws if no pattern was cached, which is the case for instances not built from XML.
+            // Without a cached pattern the base summary stays as it is.
+            if (_summaryFormatted == null)
+                return;
             base.SummaryFormatted = new Java.Lang.String(Java.Lang.String.Format(_summaryFormatted.ToString(), text));
         }
     }

@@ -44,7 +44,7 @@ namespace A1207AndroidApp.Controls
         ///     interface).
         /// </summary>
         /// <param name="context"></param>
-        public RepeatImageButton(Context context) : base(context)
+        public RepeatImageButton(Context context) : this(context, null)
         {
             // EMPTY
         }
@@ -56,8 +56,7 @@ namespace A1207AndroidApp.Controls
         /// <param name="attrs"></param>
         public RepeatImageButton(Context context, IAttributeSet attrs) : base(context, attrs)
         {
-            // Only created in the XML constructor; the other constructors leave the timer and
-            // vibrator null, so touching those instances would throw.
+            // Created here, which the context-only constructor also reaches.
             _repeatTimer = new Timer(_delay) {Enabled = false, AutoReset = true};
             _repeatTimer.Elapsed += RepeatTimerOnElapsed;
             _vibrator = (Vibrator) context.GetSystemService(Context.VibratorService);
@@ -129,15 +128,15 @@ namespace A1207AndroidApp.Controls
         }
 
         /// <summary>
-        /// Runs on a timer thread, not the UI thread; CallOnClick therefore fires listeners off the
-        /// UI thread.
+        /// Runs on a timer thread, not the UI thread; the click is posted to the UI thread, where
+        /// its listeners update views.
         /// </summary>
         protected void RepeatTimerOnElapsed(object sender, ElapsedEventArgs e)
         {
             IsStarted = true;
             Ticks++;
             _repeatTimer.Interval = _updateTime;
-            CallOnClick();
+            Post(() => CallOnClick());
         }
     }
 }

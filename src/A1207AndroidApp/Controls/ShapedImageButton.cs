@@ -22,11 +22,12 @@ namespace A1207AndroidApp.Controls
         }
 
         /// <summary>
-        /// A transparent pixel returns true, consuming the event before the base sees it, so no
-        /// press or click follows.
+        /// A press on a transparent pixel returns true, consuming the event before the base sees
+        /// it, so no press or click follows. Later events of a press always reach the base, so a
+        /// release anywhere stops the repeat.
         /// </summary>
-        public override bool OnTouchEvent(Android.Views.MotionEvent e) => IsPixelTransparent((int)e.GetX(), (int)e.GetY())
-                || base.OnTouchEvent(e);
+        public override bool OnTouchEvent(Android.Views.MotionEvent e) => (e.Action == Android.Views.MotionEventActions.Down
+                && IsPixelTransparent((int)e.GetX(), (int)e.GetY())) || base.OnTouchEvent(e);
 
         private bool IsPixelTransparent(int x, int y)
         {

@@ -102,6 +102,16 @@ namespace A1207AndroidApp.Fragments
             base.OnSaveInstanceState(outState);
         }
 
+        /// <summary>
+        /// The recording timer ends with the page, and recording is shown stopped.
+        /// </summary>
+        public override void OnDestroy()
+        {
+            _timer?.Dispose();
+            SettingsHelper.SetBoolean("set_scan_enabled", false);
+            base.OnDestroy();
+        }
+
         public override void OnActivityResult(int requestCode, int resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);

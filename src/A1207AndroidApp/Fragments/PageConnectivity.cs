@@ -248,7 +248,7 @@ namespace A1207AndroidApp.Fragments
             
             UpdateBondedDevices();
             UpdateGUIElements();
-            _scanner = BtAdapter.BluetoothLeScanner;
+            _scanner = BtAdapter?.BluetoothLeScanner;
             if (_scanner == null)
             {
                 return;

@@ -79,18 +79,18 @@ namespace A1207AndroidApp.Utils
         }
 
         /// <summary>
-        /// Throws on an empty array. On ties the first index wins; Math.Abs(short.MinValue) widens
-        /// to int, so it does not overflow.
+        /// Throws on an empty array. On ties the first index wins; each sample is widened to int
+        /// before Math.Abs, so short.MinValue does not overflow.
         /// </summary>
         public static void MaxAbs(short[] data, out int index, out int value)
         {
             index = 0;
-            value = Math.Abs(data[0]);
+            value = Math.Abs((int)data[0]);
 
             var N = data.Length;
             for (var i = 1; i < N; i++)
             {
-                var tmp = Math.Abs(data[i]);
+                var tmp = Math.Abs((int)data[i]);
                 if (tmp > value)
                 {
                     value = tmp;

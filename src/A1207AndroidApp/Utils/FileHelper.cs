@@ -172,10 +172,10 @@ namespace A1207AndroidApp.Utils
                 // The drawing cache is switched on only for the capture, and the bitmap is copied
                 // before it is turned off again.
                 view.DrawingCacheEnabled = true;
-                Bitmap bmp = Bitmap.CreateBitmap(view.DrawingCache);
+                using Bitmap bmp = Bitmap.CreateBitmap(view.DrawingCache);
                 view.DrawingCacheEnabled = false;
 
-                var stream = new FileStream(fileName, FileMode.Create);
+                using var stream = new FileStream(fileName, FileMode.Create);
                 bmp.Compress(Bitmap.CompressFormat.Png, 100, stream);
                 stream.Flush();
                 stream.Close();
