@@ -67,8 +67,10 @@ public abstract class BT_ParametersWithVector
 
     float prev_sampleValue = vec[prev].Value;
     float curr_sampleValue = vec[curr].Value;
-    float vectorCoeff = (curr_sampleValue - prev_sampleValue) / (curr - prev);
-    var b = vectorCoeff * resultUnits + (curr * prev_sampleValue - prev * curr_sampleValue) / (curr - prev);
+    float prev_sample = vec[prev].Sample;
+    float curr_sample = vec[curr].Sample;
+    float vectorCoeff = (curr_sampleValue - prev_sampleValue) / (curr_sample - prev_sample);
+    var b = vectorCoeff * resultUnits + (curr_sample * prev_sampleValue - prev_sample * curr_sampleValue) / (curr_sample - prev_sample);
     return new UPoint() { Sample = resultUnits, Value = b };
   }
 

@@ -45,5 +45,20 @@ namespace A1207.Tests
 
             Assert.Equal(samples, parser.Parse(words));
         }
+
+        [Fact]
+        public void ResultValueIsInterpolatedBetweenTheVectorPointsAroundItsSample()
+        {
+            // Points every 4 samples from sample 100: the result at sample 106 lies halfway between
+            // point 1 (104, value 40) and point 2 (108, value 80).
+            var frame = new BT_ParametersWithVectorRaw();
+            frame.SetWrappie(new BT_Parameters { StartVectorPoint_samples = 100, VectorCompressionFactor = 4, ResultHigh_samples = 106, PepType = 1 });
+            frame.SetRawVector(new short[] { 0, 40, 80, 120 });
+
+            UPoint point = frame.GetClosestResult();
+
+            Assert.Equal(106f, point.Sample);
+            Assert.Equal(60f, point.Value, 3);
+        }
     }
 }
