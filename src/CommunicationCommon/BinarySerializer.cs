@@ -43,9 +43,8 @@ public static class BinarySerializer<T> where T : class
     {
       int size = Marshal.SizeOf(typeof(T));
       ptr = Marshal.AllocHGlobal(size);
-      // Passing true frees any unmanaged fields of the block first; it is fresh here, so this
-      // relies on AllocHGlobal contents being harmless.
-      Marshal.StructureToPtr(obj, ptr, true);
+      // The block is fresh, so there are no old unmanaged fields to free first.
+      Marshal.StructureToPtr(obj, ptr, false);
       // Маршалируем из неуправляемой памяти в управляемую
       byte[] _return_Array = new byte[size];
       Marshal.Copy(ptr, _return_Array, 0, size);

@@ -37,8 +37,8 @@ public partial class CircularQueue<T>
 
   public bool IsFull()
   {
-    // Only detects the full state when the end is one slot behind the begin after wrapping; a
-    // queue never fills its last slot via CanEnqueue's Free check alone.
+    // Only detects the full state when the end is one slot behind the begin after wrapping;
+    // CanEnqueue's Free check keeps one slot free in every case.
     return _Begin - _End == 1;
   }
 
@@ -63,9 +63,13 @@ public partial class CircularQueue<T>
 
   #region Enqueue & Dequeue
 
+  /// <summary>
+  /// One slot always stays free: a full array would leave the end on the begin, which reads as
+  /// empty.
+  /// </summary>
   public bool CanEnqueue(T[] data)
   {
-    return !IsFull() && (Free() >= data.Length);
+    return !IsFull() && (Free() > data.Length);
   }
 
   public bool CanDequeue(int count)
@@ -160,25 +164,30 @@ public partial class CircularQueue<T>
 
   public bool Read(int from, int count, out T[] result)
   {
-    // Reports whether the range lies strictly inside the used data, but the copy runs anyway and
-    // may return stale slots.
-    bool ret = (from + count) < Used();
-
-    result = new T[count];
-    if ((from + _Begin + result.Length) * _SizeOf_T < _Data.Length * _SizeOf_T)
+    lock (_Lock)
     {
-      Buffer.BlockCopy(_Data, (from + _Begin) * _SizeOf_T, result, 0, result.Length * _SizeOf_T);
-    }
-    else
-    {
-      // Копируем конец
-      Buffer.BlockCopy(_Data, (from + _Begin) * _SizeOf_T, result, 0, ((this._Data.Length - from - _Begin) * _SizeOf_T));
-      // Копируем начало
-      Buffer.BlockCopy(_Data, 0, result, (this._Data.Length - from - _Begin) * _SizeOf_T,
-          (count - this._Data.Length + from + _Begin) * _SizeOf_T);
-    }
+      // Reports whether the range lies inside the used data, but the copy runs anyway and may
+      // return stale slots.
+      bool ret = (from + count) <= Used();
+      // The offset may lie in the part that wrapped to the array's start.
+      int start = (from + _Begin) % _Data.Length;
 
-    return ret;
+      result = new T[count];
+      if ((start + result.Length) * _SizeOf_T < _Data.Length * _SizeOf_T)
+      {
+        Buffer.BlockCopy(_Data, start * _SizeOf_T, result, 0, result.Length * _SizeOf_T);
+      }
+      else
+      {
+        // Копируем конец
+        Buffer.BlockCopy(_Data, start * _SizeOf_T, result, 0, ((this._Data.Length - start) * _SizeOf_T));
+        // Копируем начало
+        Buffer.BlockCopy(_Data, 0, result, (this._Data.Length - start) * _SizeOf_T,
+            (count - this._Data.Length + start) * _SizeOf_T);
+      }
+
+      return ret;
+    }
   }
 
   private T[] DequeueInt(int count)

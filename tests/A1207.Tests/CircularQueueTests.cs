@@ -60,6 +60,20 @@ namespace A1207.Tests
             Assert.False(queue.CanEnqueue(Bytes("de")));
             Assert.Throws<StackOverflowException>(() => queue.Enqueue(Bytes("de")));
             Assert.Equal(Bytes("abc"), queue.Dequeue(3));
+            // Filling every slot would leave the queue looking empty.
+            Assert.False(new CircularQueue<byte>(4).CanEnqueue(Bytes("abcd")));
+        }
+
+        [Fact]
+        public void ReadReachesPastTheWrapUpToTheLastQueuedElement()
+        {
+            var queue = new CircularQueue<byte>(8);
+            queue.Enqueue(Bytes("abcdef"));
+            queue.Dequeue(5);
+            queue.Enqueue(Bytes("ghijk"));
+
+            Assert.True(queue.Read(4, 2, out byte[] tail));
+            Assert.Equal(Bytes("jk"), tail);
         }
     }
 }
