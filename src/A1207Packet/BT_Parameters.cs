@@ -178,8 +178,7 @@ namespace A1207Packet
                 // Getter drops the last character, assuming the stored bytes end with the "\0"
                 // that the setter appends; empty or null bytes make Remove throw.
                 string startFlag = Encoding.ASCII.GetString(BT_START_FLAG);
-                string str = startFlag.Remove(startFlag.Length - 1);
-                return str;
+                return startFlag.Remove(startFlag.Length - 1);
             }
             // Appends a terminator so the getter can strip it again; "Start" becomes 6 bytes,
             // matching SizeConst.
@@ -191,7 +190,7 @@ namespace A1207Packet
             BT_START_FLAG = startFlag;
         }
 
-        public void SetstartFlag()
+        public void SetStartFlag()
         {
             StartFlag = "Start";
         }

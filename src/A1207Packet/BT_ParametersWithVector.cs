@@ -70,8 +70,8 @@ public abstract class BT_ParametersWithVector
     float prev_sample = vec[prev].Sample;
     float curr_sample = vec[curr].Sample;
     float vectorCoeff = (curr_sampleValue - prev_sampleValue) / (curr_sample - prev_sample);
-    var b = vectorCoeff * resultUnits + (curr_sample * prev_sampleValue - prev_sample * curr_sampleValue) / (curr_sample - prev_sample);
-    return new UPoint() { Sample = resultUnits, Value = b };
+    var interpolatedValue = vectorCoeff * resultUnits + (curr_sample * prev_sampleValue - prev_sample * curr_sampleValue) / (curr_sample - prev_sample);
+    return new UPoint() { Sample = resultUnits, Value = interpolatedValue };
   }
 
   protected List<UPoint> GetVector_Int(float delay_samples)
@@ -83,20 +83,17 @@ public abstract class BT_ParametersWithVector
   /// Sample axis is start + i * compression: start 100, factor 4 puts point 3 at sample 112; a zero
   /// factor yields null; delay_samples goes unused.
   /// </summary>
-  public static List<UPoint> GetVector_Stat(ParametersWrapper Parameters, short[] Vector, float delay_samples)
+  public static List<UPoint> GetVector_Stat(ParametersWrapper parameters, short[] vector, float delay_samples)
   {
-    short startVector_samples = Parameters.StartVectorPoint_samples;
-    short compressionFactor = Parameters.VectorCompressionFactor;
+    short startVector_samples = parameters.StartVectorPoint_samples;
+    short compressionFactor = parameters.VectorCompressionFactor;
 
     if (compressionFactor == 0)
     {
       return null;
     }
 
-    List<UPoint> vector = new List<UPoint>();
-    vector = Vector.Select((d, i) => new UPoint() { Sample = (i * compressionFactor) + startVector_samples, Value = d }).ToList();
-
-    return vector;
+    return vector.Select((d, i) => new UPoint() { Sample = (i * compressionFactor) + startVector_samples, Value = d }).ToList();
   }
 }
 

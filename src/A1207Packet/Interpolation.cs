@@ -86,23 +86,23 @@ public static class Interpolation
   {
     // Positive means the maximum lies on the rising edge; flipped to -1 below for the falling
     // edge.
-    int rising = rising = 1;
+    int rising = 1;
 
     // Первый шаг: определяем, в какой точке помещён максимум
     // 1. Вычислим амплитуду переднего фронта
     // 2. Вычислим амплитуду заднего фронта
     // 3. Вычисление отношения фронта
-    double attitude = (double)(ampCurr - ampNext) / (ampCurr - ampPrev);
-    if (attitude < 0)
+    double ratio = (double)(ampCurr - ampNext) / (ampCurr - ampPrev);
+    if (ratio < 0)
     {
-      attitude = -attitude;
+      ratio = -ratio;
     }
 
     // 4. Если полученное значение больше единицы, то переход к п.5. Иначе к п.6
     // 5. Если отношение больше единицы, то ищем максимум на спадающем экспоненте
-    if (attitude > 1)
+    if (ratio > 1)
     {
-      attitude = 1 / attitude;
+      ratio = 1 / ratio;
       rising = -1;
     }
 
@@ -133,7 +133,7 @@ public static class Interpolation
     int i = 0;
     // Scans half the grid; if q never drops below the ratio, i ends at n/2 and the result is about
     // 0.499.
-    for (; i < (double)n / 2; i++)
+    for (; i < n / 2; i++)
     {
       // 6.1. Значение аргумента
       double x = i * h;
@@ -149,7 +149,7 @@ public static class Interpolation
       q = (point1 - point3) / (point1 - point2);
 
       // 6.5. Если q(x) <= |значению отношения дышловых значений|, то выйти из цикла
-      if (q <= Math.Abs(attitude))
+      if (q <= Math.Abs(ratio))
       {
         break;
       }

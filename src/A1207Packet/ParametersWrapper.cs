@@ -16,8 +16,8 @@ public abstract class ParametersWrapper
   /// Setters copy, modify and write back because Wrappie returns a copy of the struct, so assigning
   /// a field through the property would not stick.
   /// </summary>
-  public short Speed { get => Wrappie.Speed; set { var A = Wrappie; A.Speed = value; Wrappie = A; } }
-  public short Metric { get => Wrappie.Metric; set { var A = Wrappie; A.Metric = value; Wrappie = A; } }
+  public short Speed { get => Wrappie.Speed; set { var parameters = Wrappie; parameters.Speed = value; Wrappie = parameters; } }
+  public short Metric { get => Wrappie.Metric; set { var parameters = Wrappie; parameters.Metric = value; Wrappie = parameters; } }
   /// <summary>
   /// Bit 15 of CommandType is the executed flag; the getter and setter below mask it off, so
   /// setting a command always clears that flag.
@@ -27,13 +27,13 @@ public abstract class ParametersWrapper
   /// A command counts as pushed whenever any bit is set, including the executed bit alone.
   /// </summary>
   public bool HasCommandPushed => (Wrappie.CommandType > 0);
-  public ushort CommandType { get => (ushort)(Wrappie.CommandType & 0x7fff); set { var A = Wrappie; A.CommandType = (ushort)(value & 0x7fff); Wrappie = A; } }
-  public short CommandValue { get => Wrappie.CommandValue; set { var A = Wrappie; A.CommandValue = value; Wrappie = A; } }
-  public short Mode { get => Wrappie.Mode; set { var A = Wrappie; A.Mode = value; Wrappie = A; } }
-  public short Gain { get => Wrappie.Gain; set { var A = Wrappie; A.Gain = value; Wrappie = A; } }
-  public short FirstGateLevel_percent { get => Wrappie.FirstGateLevel_percent; set { var A = Wrappie; A.FirstGateLevel_percent = value; Wrappie = A; } }
-  public short SecondGateLevel_percent { get => Wrappie.SecondGateLevel_percent; set { var A = Wrappie; A.SecondGateLevel_percent = value; Wrappie = A; } }
-  public short VectorCompressionFactor { get => Wrappie.VectorCompressionFactor; set { var A = Wrappie; A.VectorCompressionFactor = value; Wrappie = A; } }
+  public ushort CommandType { get => (ushort)(Wrappie.CommandType & 0x7fff); set { var parameters = Wrappie; parameters.CommandType = (ushort)(value & 0x7fff); Wrappie = parameters; } }
+  public short CommandValue { get => Wrappie.CommandValue; set { var parameters = Wrappie; parameters.CommandValue = value; Wrappie = parameters; } }
+  public short Mode { get => Wrappie.Mode; set { var parameters = Wrappie; parameters.Mode = value; Wrappie = parameters; } }
+  public short Gain { get => Wrappie.Gain; set { var parameters = Wrappie; parameters.Gain = value; Wrappie = parameters; } }
+  public short FirstGateLevel_percent { get => Wrappie.FirstGateLevel_percent; set { var parameters = Wrappie; parameters.FirstGateLevel_percent = value; Wrappie = parameters; } }
+  public short SecondGateLevel_percent { get => Wrappie.SecondGateLevel_percent; set { var parameters = Wrappie; parameters.SecondGateLevel_percent = value; Wrappie = parameters; } }
+  public short VectorCompressionFactor { get => Wrappie.VectorCompressionFactor; set { var parameters = Wrappie; parameters.VectorCompressionFactor = value; Wrappie = parameters; } }
   public float VDelay41 => Wrappie.VDelay41 / 100f;
   public float VDelay42 => Wrappie.VDelay42 / 100f;
   public short Method => Wrappie.Method;
@@ -72,12 +72,12 @@ public abstract class ParametersWrapper
 /// </summary>
 public class ParametersRawWrapper : ParametersWrapper
 {
-  public override short StartVectorPoint_samples { get => Wrappie.StartVectorPoint_samples; set { var A = Wrappie; A.StartVectorPoint_samples = value; Wrappie = A; } }
-  public override short EndVectorPoint_samples { get => Wrappie.EndVectorPoint_samples; set { var A = Wrappie; A.EndVectorPoint_samples = value; Wrappie = A; } }
-  public override short StartFirstGate_samples { get => Wrappie.StartFirstGate_samples; set { var A = Wrappie; A.StartFirstGate_samples = value; Wrappie = A; } }
-  public override short EndFirstGate_samples { get => Wrappie.EndFirstGate_samples; set { var A = Wrappie; A.EndFirstGate_samples = value; Wrappie = A; } }
-  public override short StartSecondGate_samples { get => Wrappie.StartSecondGate_samples; set { var A = Wrappie; A.StartSecondGate_samples = value; Wrappie = A; } }
-  public override short EndSecondGate_samples { get => Wrappie.EndSecondGate_samples; set { var A = Wrappie; A.EndSecondGate_samples = value; Wrappie = A; } }
+  public override short StartVectorPoint_samples { get => Wrappie.StartVectorPoint_samples; set { var parameters = Wrappie; parameters.StartVectorPoint_samples = value; Wrappie = parameters; } }
+  public override short EndVectorPoint_samples { get => Wrappie.EndVectorPoint_samples; set { var parameters = Wrappie; parameters.EndVectorPoint_samples = value; Wrappie = parameters; } }
+  public override short StartFirstGate_samples { get => Wrappie.StartFirstGate_samples; set { var parameters = Wrappie; parameters.StartFirstGate_samples = value; Wrappie = parameters; } }
+  public override short EndFirstGate_samples { get => Wrappie.EndFirstGate_samples; set { var parameters = Wrappie; parameters.EndFirstGate_samples = value; Wrappie = parameters; } }
+  public override short StartSecondGate_samples { get => Wrappie.StartSecondGate_samples; set { var parameters = Wrappie; parameters.StartSecondGate_samples = value; Wrappie = parameters; } }
+  public override short EndSecondGate_samples { get => Wrappie.EndSecondGate_samples; set { var parameters = Wrappie; parameters.EndSecondGate_samples = value; Wrappie = parameters; } }
 }
 /// <summary>
 /// Shows positions with the rounded PepDelay removed and adds it back on write, so a get-then-set
@@ -88,10 +88,10 @@ public class ParametersDelayedWrapper : ParametersWrapper
   /// <summary>
   /// Short casts wrap silently if the shifted value leaves the short range.
   /// </summary>
-  public override short StartVectorPoint_samples { get => (short)(Wrappie.StartVectorPoint_samples - (short)Math.Round(PepDelay_samples)); set { var A = Wrappie; A.StartVectorPoint_samples = (short)(value + (short)Math.Round(PepDelay_samples)); Wrappie = A; } }
-  public override short EndVectorPoint_samples { get => (short)(Wrappie.EndVectorPoint_samples - (short)Math.Round(PepDelay_samples)); set { var A = Wrappie; A.EndVectorPoint_samples = (short)(value + (short)Math.Round(PepDelay_samples)); Wrappie = A; } }
-  public override short StartFirstGate_samples { get => (short)(Wrappie.StartFirstGate_samples - (short)Math.Round(PepDelay_samples)); set { var A = Wrappie; A.StartFirstGate_samples = (short)(value + (short)Math.Round(PepDelay_samples)); Wrappie = A; } }
-  public override short EndFirstGate_samples { get => (short)(Wrappie.EndFirstGate_samples - (short)Math.Round(PepDelay_samples)); set { var A = Wrappie; A.EndFirstGate_samples = (short)(value + (short)Math.Round(PepDelay_samples)); Wrappie = A; } }
-  public override short StartSecondGate_samples { get => (short)(Wrappie.StartSecondGate_samples - (short)Math.Round(PepDelay_samples)); set { var A = Wrappie; A.StartSecondGate_samples = (short)(value + (short)Math.Round(PepDelay_samples)); Wrappie = A; } }
-  public override short EndSecondGate_samples { get => (short)(Wrappie.EndSecondGate_samples - (short)Math.Round(PepDelay_samples)); set { var A = Wrappie; A.EndSecondGate_samples = (short)(value + (short)Math.Round(PepDelay_samples)); Wrappie = A; } }
+  public override short StartVectorPoint_samples { get => (short)(Wrappie.StartVectorPoint_samples - (short)Math.Round(PepDelay_samples)); set { var parameters = Wrappie; parameters.StartVectorPoint_samples = (short)(value + (short)Math.Round(PepDelay_samples)); Wrappie = parameters; } }
+  public override short EndVectorPoint_samples { get => (short)(Wrappie.EndVectorPoint_samples - (short)Math.Round(PepDelay_samples)); set { var parameters = Wrappie; parameters.EndVectorPoint_samples = (short)(value + (short)Math.Round(PepDelay_samples)); Wrappie = parameters; } }
+  public override short StartFirstGate_samples { get => (short)(Wrappie.StartFirstGate_samples - (short)Math.Round(PepDelay_samples)); set { var parameters = Wrappie; parameters.StartFirstGate_samples = (short)(value + (short)Math.Round(PepDelay_samples)); Wrappie = parameters; } }
+  public override short EndFirstGate_samples { get => (short)(Wrappie.EndFirstGate_samples - (short)Math.Round(PepDelay_samples)); set { var parameters = Wrappie; parameters.EndFirstGate_samples = (short)(value + (short)Math.Round(PepDelay_samples)); Wrappie = parameters; } }
+  public override short StartSecondGate_samples { get => (short)(Wrappie.StartSecondGate_samples - (short)Math.Round(PepDelay_samples)); set { var parameters = Wrappie; parameters.StartSecondGate_samples = (short)(value + (short)Math.Round(PepDelay_samples)); Wrappie = parameters; } }
+  public override short EndSecondGate_samples { get => (short)(Wrappie.EndSecondGate_samples - (short)Math.Round(PepDelay_samples)); set { var parameters = Wrappie; parameters.EndSecondGate_samples = (short)(value + (short)Math.Round(PepDelay_samples)); Wrappie = parameters; } }
 }

@@ -30,13 +30,13 @@ namespace A1207Packet
 
             // Converts the absolute position to one relative to the device delay; negative results
             // are clamped to 0.
-            res.Result = res.Result -= (double)packet.Parameters.PepDelay_samples;// наносек.
+            res.Result -= packet.Parameters.PepDelay_samples;// наносек.
             if (res.Result < 0.0f)
                 res.Result = 0.0f;
             return res;
         }
 
-        public static void FindSignalOverThresholdsBySingle(out ResultData res, BT_ParametersWithVector packet, int start = 0, int end = 2720, int threshold = 0 )
+        public static void FindSignalOverThresholdsBySingle(out ResultData res, BT_ParametersWithVector packet, int start = 0, int end = Const.VECTOR_LENGTH, int threshold = 0 )
         {
             int min_start = (int)packet.Parameters.PepDelay_samples;
             FindSignalOverThresholdsBySingle(out res, packet.RawVector, packet.Parameters.Noise, start, end, threshold, min_start);
@@ -46,12 +46,12 @@ namespace A1207Packet
         /// Searches for the first negative-going echo that is below both the noise level for its
         /// time band and the caller's threshold, and is a true local minimum.
         /// </summary>
-        public static void FindSignalOverThresholdsBySingle(out ResultData res, Int16[] vector, Int16[] noise, int start = 0, int end = 2720, int threshold = 0, int minStart = 26)
+        public static void FindSignalOverThresholdsBySingle(out ResultData res, Int16[] vector, Int16[] noise, int start = 0, int end = Const.VECTOR_LENGTH, int threshold = 0, int minStart = 26)
         {
             res = new ResultData(0, 0);
 
             // Short or missing input gives Result 0 instead of an exception.
-            if ((noise == null) || (noise.Length < 10) || (vector == null) || (vector.Length < 2720))
+            if ((noise == null) || (noise.Length < 10) || (vector == null) || (vector.Length < Const.VECTOR_LENGTH))
             {
                 return;
             }
@@ -66,39 +66,39 @@ namespace A1207Packet
             if (start < minStart)
                 start = minStart;
 
-            const int vectorMaxSize = 2720;
+            const int vectorMaxSize = Const.VECTOR_LENGTH;
             if (end > vectorMaxSize - 1)
                 end = vectorMaxSize - 1;
 
-            int noiseStepsCount = 50;
+            int noiseBandOffset = 50;
             int noiseStep = 50;
 
-            bool signalFlag = false;
+            bool signalFound = false;
             int amplitude = 0;
             int time = 0;
-            for (int i = start; (i < end - 1) && !signalFlag; i++)
+            for (int i = start; (i < end - 1) && !signalFound; i++)
             {
                 // Noise bands begin 50 samples after the index; each band covers 50 samples and
                 // bands past the tenth reuse noise[9]. Example: i = 320 gives time 270 and band 5.
-                time = i - noiseStepsCount;
+                time = i - noiseBandOffset;
                 if (time < 0)
                     time = 0;
-                int t = (int)(time / noiseStep);
+                int noiseBand = time / noiseStep;
 
-                int thrsh = (t > 9) ? noise[9] : noise[t];
+                int noiseThreshold = (noiseBand > 9) ? noise[9] : noise[noiseBand];
 
-                if ((vector[i] < thrsh) && (vector[i] < threshold))
+                if ((vector[i] < noiseThreshold) && (vector[i] < threshold))
                 {
-                    int t1 = i;
+                    int runStart = i;
                     // Walks to the end of the run below threshold; the outer loop's i++ then skips
                     // one more sample.
-                    while ((vector[i] < thrsh) && (vector[i] < threshold) && (i < (end - 1)))
+                    while ((vector[i] < noiseThreshold) && (vector[i] < threshold) && (i < (end - 1)))
                         i++;
-                    int t2 = i;
+                    int runEnd = i;
 
-                    amplitude = vector[t1];
-                    time = t1;
-                    for (int j = t1; j < t2; j++)
+                    amplitude = vector[runStart];
+                    time = runStart;
+                    for (int j = runStart; j < runEnd; j++)
                     {
                         if (vector[j] < amplitude)
                         {
@@ -111,13 +111,13 @@ namespace A1207Packet
                     // on after the run.
                     if ((vector[time] <= vector[time - 1]) && (vector[time] <= vector[time + 1])) // точно минимум
                     {
-                        signalFlag = true;
+                        signalFound = true;
                     }
 
                 }
             }
 
-            if (signalFlag)
+            if (signalFound)
             {
                 res.Result = time;
                 res.Amplitude = amplitude;
@@ -137,7 +137,7 @@ namespace A1207Packet
             FindSignalOverThresholdsByDual(out res4, out res5, packet, start, end, level);//возвращает 2 ргумента!!
 
             // Only the fifth-signal parameters are used here, for both slope sections.
-            correctionParams5 = VCorrection.Calculate5((int)packet.Parameters.CalibrationSpeed, (int)packet.Parameters.PepDelay_samples, packet.Parameters.VDelay51, packet.Parameters.VDelay52);
+            correctionParams5 = VCorrection.Calculate5(packet.Parameters.CalibrationSpeed, (int)packet.Parameters.PepDelay_samples, packet.Parameters.VDelay51, packet.Parameters.VDelay52);
 
             res5.Result = res5.Result - packet.Parameters.PepDelay_samples;
 
@@ -159,8 +159,8 @@ namespace A1207Packet
 
             FindSignalOverThresholdsByDual(out res4, out res5, packet, start, end, level);//возвращает 2 ргумента!!
 
-            correctionParams4 = VCorrection.Calculate4((int)packet.Parameters.CalibrationSpeed, (int)packet.Parameters.PepDelayPseudo_samples, packet.Parameters.VDelay41, packet.Parameters.VDelay42);
-            correctionParams5 = VCorrection.Calculate5((int)packet.Parameters.CalibrationSpeed, (int)packet.Parameters.PepDelay_samples, packet.Parameters.VDelay51, packet.Parameters.VDelay52);
+            correctionParams4 = VCorrection.Calculate4(packet.Parameters.CalibrationSpeed, (int)packet.Parameters.PepDelayPseudo_samples, packet.Parameters.VDelay41, packet.Parameters.VDelay42);
+            correctionParams5 = VCorrection.Calculate5(packet.Parameters.CalibrationSpeed, (int)packet.Parameters.PepDelay_samples, packet.Parameters.VDelay51, packet.Parameters.VDelay52);
 
             res4.Result = res4.Result - packet.Parameters.PepDelayPseudo_samples;
 
@@ -174,22 +174,22 @@ namespace A1207Packet
             return res4;
         }
 
-        public static void FindSignalOverThresholdsByDual(out ResultData res4, out ResultData res5, BT_ParametersWithVector packet, int start = 0, int end = 2720, int threshold = 0)
+        public static void FindSignalOverThresholdsByDual(out ResultData res4, out ResultData res5, BT_ParametersWithVector packet, int start = 0, int end = Const.VECTOR_LENGTH, int threshold = 0)
         {
             // Rounds the delay toward zero after adding 5.55555, e.g. 100 becomes 105; the start
             // is never below 150.
-            int value = (int)((packet.Parameters.PepDelay_samples + 5.55555) * 1);
-            int min_start = (value > 150.0f) ? value : 150;
+            int shiftedDelay = (int)((packet.Parameters.PepDelay_samples + 5.55555) * 1);
+            int min_start = (shiftedDelay > 150.0f) ? shiftedDelay : 150;
             FindSignalOverThresholdsByDual(out res4, out res5, packet.RawVector, packet.Parameters.Noise, start, end, threshold, min_start);
         }
 
-        public static void FindSignalOverThresholdsByDual(out ResultData res4, out ResultData res5, Int16[] vector, Int16[] noise, int start = 0, int end = 2720, int threshold = 0, int minStart = 150)
+        public static void FindSignalOverThresholdsByDual(out ResultData res4, out ResultData res5, Int16[] vector, Int16[] noise, int start = 0, int end = Const.VECTOR_LENGTH, int threshold = 0, int minStart = 150)
         {
 
             res4 = new ResultData(0, 0);
             res5 = new ResultData(0, 0);
 
-            if ((noise == null) || (noise.Length < 10) || (vector == null) || (vector.Length < 2720))
+            if ((noise == null) || (noise.Length < 10) || (vector == null) || (vector.Length < Const.VECTOR_LENGTH))
             {
                 return;
             }
@@ -202,7 +202,7 @@ namespace A1207Packet
             if (start < minStart)
                 start = minStart;
 
-            const int vectorMaxSize = 2720;
+            const int vectorMaxSize = Const.VECTOR_LENGTH;
             if (end > vectorMaxSize - 1)
                 end = vectorMaxSize - 1;
 
@@ -210,7 +210,7 @@ namespace A1207Packet
 
             // нахождение 5-го сигнала
 
-            bool signal5Flag = false;
+            bool signal5Found = false;
             int signalPoint = 0;
 
             // Fifth signal: the first negative sample that is under both thresholds and is a local
@@ -224,22 +224,22 @@ namespace A1207Packet
                     int time = (i - minStart);
                     if (time < 0)
                         time = 0;
-                    int t = (int)(time / noiseStep);
-                    short thrsh = (t > 9) ? noise[9] : noise[t];
+                    int noiseBand = time / noiseStep;
+                    short noiseThreshold = (noiseBand > 9) ? noise[9] : noise[noiseBand];
 
-                    if ((vector[i] < thrsh) && (vector[i] < threshold))
+                    if ((vector[i] < noiseThreshold) && (vector[i] < threshold))
                     {
                         if ((vector[i] <= vector[i - 1]) && (vector[i] <= vector[i + 1]))
                         {
                             signalPoint = i;
-                            signal5Flag = true;
+                            signal5Found = true;
                             break;
                         }
                     }
                 }
             }
 
-            if (!signal5Flag)
+            if (!signal5Found)
                 return;
 
             // нахождение 4-го сигнала (придет всегда первым)
@@ -265,18 +265,18 @@ namespace A1207Packet
                         int time = i - minStart;
                         if (time < 0)
                             time = 0;
-                        int t = (int)(time / noiseStep);
-                        short thrsh = (t > 9) ? noise[9] : noise[t];
+                        int noiseBand = time / noiseStep;
+                        short noiseThreshold = (noiseBand > 9) ? noise[9] : noise[noiseBand];
 
                          // The positive peak is negated and compared with the noise level for its
                          // band.
-                         if (-vector[i] < thrsh)
+                         if (-vector[i] < noiseThreshold)
                           {
-                            double delta = vector[prevPointPlus];
-                            double delta1 = vector[prevPointPlus + 1];
+                            double valueBefore = vector[prevPointPlus];
+                            double valueAfter = vector[prevPointPlus + 1];
                             // Linear zero-crossing offset between prevPointPlus and the next
                             // sample, e.g. values 40 and -60 give 40 / -100, taken as 0.4.
-                            double interpolation = delta / (delta1 - delta);
+                            double interpolation = valueBefore / (valueAfter - valueBefore);
                             if (interpolation < 0.0f)
                                 interpolation = -interpolation;
 

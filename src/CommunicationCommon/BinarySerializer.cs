@@ -22,8 +22,7 @@ public static class BinarySerializer<T> where T : class
       // Копируем байты в созданную структуру
       Marshal.Copy(bytes, 0, ptr, size);
       // Маршалируем из неуправляемой памяти в управляемую переменную
-      object t_Obj = Marshal.PtrToStructure(ptr, typeof(T));
-      return (T)t_Obj;
+      return (T)Marshal.PtrToStructure(ptr, typeof(T));
     }
     finally
     {
@@ -46,9 +45,9 @@ public static class BinarySerializer<T> where T : class
       // The block is fresh, so there are no old unmanaged fields to free first.
       Marshal.StructureToPtr(obj, ptr, false);
       // Маршалируем из неуправляемой памяти в управляемую
-      byte[] _return_Array = new byte[size];
-      Marshal.Copy(ptr, _return_Array, 0, size);
-      return _return_Array;
+      byte[] bytes = new byte[size];
+      Marshal.Copy(ptr, bytes, 0, size);
+      return bytes;
     }
     finally
     {

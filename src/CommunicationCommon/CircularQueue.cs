@@ -168,7 +168,7 @@ public partial class CircularQueue<T>
     {
       // Reports whether the range lies inside the used data, but the copy runs anyway and may
       // return stale slots.
-      bool ret = (from + count) <= Used();
+      bool inRange = (from + count) <= Used();
       // The offset may lie in the part that wrapped to the array's start.
       int start = (from + _Begin) % _Data.Length;
 
@@ -186,7 +186,7 @@ public partial class CircularQueue<T>
             (count - this._Data.Length + start) * _SizeOf_T);
       }
 
-      return ret;
+      return inRange;
     }
   }
 

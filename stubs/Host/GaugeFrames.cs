@@ -27,7 +27,7 @@ namespace A1207.Host
         public static BT_Parameters DefaultSettings()
         {
             var settings = new BT_Parameters { Speed = 5920, Metric = 1, EndVectorPoint_samples = VectorLength, Noise = new short[10] };
-            settings.SetstartFlag();
+            settings.SetStartFlag();
             return settings;
         }
 
@@ -81,7 +81,7 @@ namespace A1207.Host
                 PepType = (short)(dual ? 1 : 0),
                 ContactStatus = (short)(contact ? 3 : 0),
             };
-            p.SetstartFlag();
+            p.SetStartFlag();
 
             // Noise track: a sample counts as an echo only below these, per 50-sample band.
             for (int i = 0; i < p.Noise.Length; i++)

@@ -11,7 +11,7 @@ namespace A1207.Tests
         public void ParametersSurviveTheByteRoundTrip()
         {
             var parameters = new BT_Parameters { Speed = 5920, Gain = 42, Size = 3500, Noise = new short[10] };
-            parameters.SetstartFlag();
+            parameters.SetStartFlag();
 
             byte[] bytes = BinarySerializer<BT_Parameters>.ToByteArray(parameters);
             var back = BinarySerializer<BT_Parameters>.FromByteArray(bytes);

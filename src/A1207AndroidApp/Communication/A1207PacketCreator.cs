@@ -27,7 +27,7 @@ namespace A1207AndroidApp.Communication
                 Gain = (sbyte)(AppSettings.Gain),
                 // vector
                 StartVectorPoint_samples = 0,
-                EndVectorPoint_samples = 2720,
+                EndVectorPoint_samples = Const.VECTOR_LENGTH,
                 // ascan
                 StartFirstGate_samples = (short)Math.Round(ApplicationCore.DeviceDelay_sample + AppSettings.AscanStrobe1Min.MmToSample(AppSettings.Velocity)),
                 EndFirstGate_samples = (short)Math.Round(ApplicationCore.DeviceDelay_sample + AppSettings.AscanStrobe1Max.MmToSample(AppSettings.Velocity)),
@@ -39,7 +39,7 @@ namespace A1207AndroidApp.Communication
                 VectorCompressionFactor = (short)((type == PacketTypeEnum.FullVectorRealMode) ? 1 : 0)
             };
             // The start flag must be set, or Decode on the other side rejects the packet.
-            packet.SetstartFlag();
+            packet.SetStartFlag();
             return packet;
         }
     }
