@@ -45,8 +45,8 @@ namespace A1207AndroidApp
         public static MeasureUnit Unit
         {
             // List-backed preferences keep their value as a string, so enum settings are stored as
-            // the integer text and parsed back; 1 is the value used when nothing is stored.
-            get => (MeasureUnit)SettingsHelper.GetStringAsInteger(PREF_MEASURE_UNIT, 1);
+            // the integer text and parsed back; Mm is the value used when nothing is stored.
+            get => (MeasureUnit)SettingsHelper.GetStringAsInteger(PREF_MEASURE_UNIT, (int)MeasureUnit.Mm);
             set => SettingsHelper.SetString(PREF_MEASURE_UNIT, ((int) value).ToString());
         }
 
@@ -87,9 +87,9 @@ namespace A1207AndroidApp
 
         public static PlotType AscanType
         {
-            // Stored as integer text, like Unit; the default is 1 here, while BscanType defaults
-            // to 2.
-            get => (PlotType)SettingsHelper.GetStringAsInteger(PREF_ASCAN_TYPE, 1);
+            // Stored as integer text, like Unit; the default is Empty here, while BscanType
+            // defaults to Filled.
+            get => (PlotType)SettingsHelper.GetStringAsInteger(PREF_ASCAN_TYPE, (int)PlotType.Empty);
             set => SettingsHelper.SetString(PREF_ASCAN_TYPE, ((int)value).ToString());
         }
 
@@ -98,7 +98,7 @@ namespace A1207AndroidApp
 
         public static TactMode Mode
         {
-            get => (TactMode)SettingsHelper.GetStringAsInteger(PREF_TACT_MODE, 1);
+            get => (TactMode)SettingsHelper.GetStringAsInteger(PREF_TACT_MODE, (int)TactMode.Auto);
             set => SettingsHelper.SetString(PREF_TACT_MODE, ((int)value).ToString());
         }
 
@@ -106,7 +106,7 @@ namespace A1207AndroidApp
         {
             // Unlike the list preferences, this key holds a real integer, so it must be read with
             // GetInteger, not GetStringAsInteger, and the two kinds must not be mixed on one key.
-            get => (AlgorithmType)SettingsHelper.GetInteger(SET_ALGORITHM_TYPE, 1);
+            get => (AlgorithmType)SettingsHelper.GetInteger(SET_ALGORITHM_TYPE, (int)AlgorithmType.OnePeak);
             set => SettingsHelper.SetInteger(SET_ALGORITHM_TYPE, (int)value);
         }
 
@@ -270,7 +270,7 @@ namespace A1207AndroidApp
 
         public static PlotType BscanType
         {
-            get => (PlotType)SettingsHelper.GetStringAsInteger(PREF_BSCAN_TYPE, 2);
+            get => (PlotType)SettingsHelper.GetStringAsInteger(PREF_BSCAN_TYPE, (int)PlotType.Filled);
             set => SettingsHelper.SetString(PREF_BSCAN_TYPE, ((int)value).ToString());
         }
 
@@ -315,7 +315,7 @@ namespace A1207AndroidApp
                 var allLocales = activity.Resources.GetStringArray(Resource.Array.setting_application_language_entryValues);
                 // The phone's locale: LocaleHelper has already set the default one from the stored language.
                 Java.Util.Locale locale = Android.Content.Res.Resources.System.Configuration.Locale;
-                bool isSuccessfullCheck = false;
+                bool isExactMatchFound = false;
                 // First pass looks for both language and country matching the system locale, such
                 // as an entry "en_US" for the locale en-US.
                 foreach (string item in allLocales)
@@ -324,13 +324,13 @@ namespace A1207AndroidApp
                     if (localeItems[0] == locale.Language && localeItems[1] == locale.Country)
                     {
                         language = item;
-                        isSuccessfullCheck = true;
+                        isExactMatchFound = true;
                         break;
                     }
                 }
                 // Fallback matches on the language alone and takes the first entry listed; if
                 // nothing matches, the stored language is kept.
-                if (!isSuccessfullCheck)
+                if (!isExactMatchFound)
                 {
                     foreach (string item in allLocales)
                     {
@@ -363,23 +363,20 @@ namespace A1207AndroidApp
         /// </summary>
         public static bool CheckAllPermissions(Activity context)
         {
-            bool res = PermissionsHelper.CheckAndRequestMultiplePermissions(context, new[]
+            bool granted = PermissionsHelper.CheckAndRequestMultiplePermissions(context, new[]
             {
                Android.Manifest.Permission.AccessFineLocation,
                Android.Manifest.Permission.BluetoothScan,
                Android.Manifest.Permission.BluetoothConnect
             }, PermissionRequest.BluetoothDevice);
 
-            if (!res)
+            if (!granted)
                 return false;
 
-            res = PermissionsHelper.CheckAndRequestMultiplePermissions(context, new[]
+            return PermissionsHelper.CheckAndRequestMultiplePermissions(context, new[]
             {
                Android.Manifest.Permission.WriteExternalStorage,
             }, PermissionRequest.Storage);
-
-
-            return res;
         }
 
         /// <summary>

@@ -27,11 +27,11 @@ namespace A1207AndroidApp
         public static bool IsServiceConnectedBonded { get { return HasService && Service.StateBonded == CommunicationState.Connected; } }
         public static void InitService(MainActivity context)
         {
-            HandlerThread commuHandlerTask = new HandlerThread("CommunicationHandlerTask");
+            HandlerThread handlerThread = new HandlerThread("CommunicationHandlerTask");
             // Start must run before Looper is read, since a HandlerThread has no looper until it
             // runs; the communication handler then processes its messages on this thread.
-            commuHandlerTask.Start();
-            Service = new CommunicationService(context, new CommunicationHandler(context, commuHandlerTask.Looper));
+            handlerThread.Start();
+            Service = new CommunicationService(context, new CommunicationHandler(context, handlerThread.Looper));
         }
         public static void DisposeService()
         {

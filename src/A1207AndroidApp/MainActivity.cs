@@ -173,7 +173,7 @@ namespace A1207AndroidApp
                     Toast.MakeText(this, Resource.String.app_not_work_without_bt_error, ToastLength.Long).Show();
                 }
             }
-            else if (requestCode == 101)
+            else if (requestCode == (int)PermissionRequest.Storage)
             {
                 // Request code 101 returns from the storage settings screen; without access the
                 // activity closes, since data can be neither loaded nor saved.
@@ -265,19 +265,19 @@ namespace A1207AndroidApp
         protected void SetupTabs()
         {
             _imageConnection = FindViewById<ImageView>(Resource.Id.image_tab_connect);
-            _imageConnection.Click += (a, b) => SelectTab(Page.Connectivity);
+            _imageConnection.Click += (sender, args) => SelectTab(Page.Connectivity);
 
             _imageDigit = FindViewById<ImageView>(Resource.Id.image_tab_digit);
-            _imageDigit.Click += (a, b) => SelectTab(Page.Digit);
+            _imageDigit.Click += (sender, args) => SelectTab(Page.Digit);
 
             _imageAscan = FindViewById<ImageView>(Resource.Id.image_tab_ascan);
-            _imageAscan.Click += (a, b) => SelectTab(Page.Ascan);
+            _imageAscan.Click += (sender, args) => SelectTab(Page.Ascan);
 
             _imageBscan = FindViewById<ImageView>(Resource.Id.image_tab_bscan);
-            _imageBscan.Click += (a, b) => SelectTab(Page.Bscan);
+            _imageBscan.Click += (sender, args) => SelectTab(Page.Bscan);
 
             _imageSettings = FindViewById<ImageView>(Resource.Id.image_tab_settings);
-            _imageSettings.Click += (a, b) => SelectTab(Page.Settings);
+            _imageSettings.Click += (sender, args) => SelectTab(Page.Settings);
         }
 
         protected void SetupViewPager()
@@ -455,7 +455,7 @@ namespace A1207AndroidApp
         public void UpdateConnectivityList()
         {
             // Page 0 is always the connection page, because it is added first.
-            if (_pageAdapter.GetItem(0) is PageConnectivity page)
+            if (_pageAdapter.GetItem((int)Page.Connectivity) is PageConnectivity page)
             {
                 page.UpdateGUIElements();
             }
@@ -571,8 +571,7 @@ namespace A1207AndroidApp
             AppSettings.ConnectedDevice = address;
             UpdateConnectivityList();
 
-            var fragment = _pageAdapter.GetItem(0);
-            if (fragment is PageConnectivity page)
+            if (_pageAdapter.GetItem((int)Page.Connectivity) is PageConnectivity page)
             {
                 string sn = page.GetSerialNumber(address);
                 if (string.IsNullOrEmpty(sn))

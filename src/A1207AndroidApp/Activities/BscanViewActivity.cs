@@ -80,8 +80,8 @@ namespace A1207AndroidApp.Activities
             var dialog = new AlertDialog.Builder(this);
             dialog.SetCancelable(true);
             dialog.SetMessage(GetText(Resource.String.dialog_delete_selected_bscan_message));
-            dialog.SetNegativeButton(GetText(Resource.String.no), (or, er) => { ((Dialog)or).Cancel(); });
-            dialog.SetPositiveButton(GetText(Resource.String.yes), (or, er) =>
+            dialog.SetNegativeButton(GetText(Resource.String.no), (sender, args) => { ((Dialog)sender).Cancel(); });
+            dialog.SetPositiveButton(GetText(Resource.String.yes), (sender, args) =>
             {
                 // Removes both the csv and the png, then clears the selection and the preview.
                 FileHelper.RemoveBscanFiles(_files[_selectedIndex].Name);

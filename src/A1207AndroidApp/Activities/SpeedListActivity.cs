@@ -75,35 +75,35 @@ namespace A1207AndroidApp.Activities
                 };
 
                 var buttonApply = popupView.FindViewById<TextView>(Resource.Id.apply);
-                buttonApply.Click += (d, @as) =>
+                buttonApply.Click += (sender, args) =>
                 {
                     ApplySpeed();
                     popupWindow.Dismiss();
                 };
 
                 var buttonReset = popupView.FindViewById<TextView>(Resource.Id.reset);
-                buttonReset.Click += (by, @do) =>
+                buttonReset.Click += (sender, args) =>
                 {
                     ResetMaterials();
                     popupWindow.Dismiss();
                 };
 
                 var buttonSave = popupView.FindViewById<TextView>(Resource.Id.save);
-                buttonSave.Click += (er, ev) =>
+                buttonSave.Click += (sender, args) =>
                 {
                     SaveMaterial(false);
                     popupWindow.Dismiss();
                 };
 
                 var buttonEdit = popupView.FindViewById<TextView>(Resource.Id.edit);
-                buttonEdit.Click += (fm, id) =>
+                buttonEdit.Click += (sender, args) =>
                 {
                     SaveMaterial(true);
                     popupWindow.Dismiss();
                 };
 
                 var buttonDelete = popupView.FindViewById<TextView>(Resource.Id.delete);
-                buttonDelete.Click += (@if, @in) =>
+                buttonDelete.Click += (sender, args) =>
                 {
                     DeleteMaterial();
                     popupWindow.Dismiss();
@@ -113,9 +113,9 @@ namespace A1207AndroidApp.Activities
             };
 
             _listMaterial = FindViewById<ListView>(Resource.Id.listMaterial);
-            _listMaterial.ItemClick += (sender, ars) =>
+            _listMaterial.ItemClick += (sender, args) =>
             {
-                SelectItem(ars.Position);
+                SelectItem(args.Position);
             };
 
             // Stored list first; the bundled asset list is read only as the fallback default.
@@ -189,8 +189,8 @@ namespace A1207AndroidApp.Activities
             var dialog = new AlertDialog.Builder(this);
             dialog.SetCancelable(true);
             dialog.SetMessage(GetText(Resource.String.q_reset_material));
-            dialog.SetNegativeButton(GetText(Resource.String.no), (or, er) => { ((Dialog)or).Cancel(); });
-            dialog.SetPositiveButton(GetText(Resource.String.yes), (or, er) =>
+            dialog.SetNegativeButton(GetText(Resource.String.no), (sender, args) => { ((Dialog)sender).Cancel(); });
+            dialog.SetPositiveButton(GetText(Resource.String.yes), (sender, args) =>
             {
                 // Reset replaces the whole list with the bundled defaults and drops every user
                 // material; it selects the first item but leaves the applied velocity unchanged.
@@ -211,12 +211,12 @@ namespace A1207AndroidApp.Activities
             // shown in the current unit.
             if(bReplaceSelected)
             {
-                var mat = _materials[_selectedIndex];
+                var material = _materials[_selectedIndex];
 
                 var editMaterialName = view.FindViewById<EditText>(Resource.Id.editMaterialName);
                 var editMaterialValue = view.FindViewById<EditNumber>(Resource.Id.editMaterialValue);
-                editMaterialName.Text = GetMaterialTitle(mat.Title);
-                editMaterialValue.Text = mat.Value.FormatSpeedAuto(AppSettings.Unit);
+                editMaterialName.Text = GetMaterialTitle(material.Title);
+                editMaterialValue.Text = material.Value.FormatSpeedAuto(AppSettings.Unit);
             }
 
             var builder = new AlertDialog.Builder(this);
@@ -281,8 +281,8 @@ namespace A1207AndroidApp.Activities
             var dialog = new AlertDialog.Builder(this);
             dialog.SetCancelable(true);
             dialog.SetMessage(GetText(Resource.String.q_delete_material));
-            dialog.SetNegativeButton(GetText(Resource.String.no), (or, er) => { ((Dialog)or).Cancel(); });
-            dialog.SetPositiveButton(GetText(Resource.String.yes), (or, er) =>
+            dialog.SetNegativeButton(GetText(Resource.String.no), (sender, args) => { ((Dialog)sender).Cancel(); });
+            dialog.SetPositiveButton(GetText(Resource.String.yes), (sender, args) =>
             {
                 // Deleting always moves the selection to the first item.
                 _materials.RemoveAt(_selectedIndex);

@@ -19,9 +19,9 @@ namespace A1207AndroidApp.Communication
         public static string StartFlag_str = "Start";
         public static int StartFlag_pos { get { return 0; } }
         public static int StartFlag_len { get { return 6; } }
-        public static int SizeSize_pos { get { return StartFlag_pos + StartFlag_len; } }
-        public static int SizeSize_len { get { return 2; } }
-        public static int Version_pos { get { return SizeSize_pos + SizeSize_len; } }
+        public static int Size_pos { get { return StartFlag_pos + StartFlag_len; } }
+        public static int Size_len { get { return 2; } }
+        public static int Version_pos { get { return Size_pos + Size_len; } }
         public static int Version_len { get { return 2; } }
         public static int VectorBytes_pos { get { return 100; } }
 
@@ -47,10 +47,10 @@ namespace A1207AndroidApp.Communication
             // Takes the vector length from the header, so parsing depends on the header being
             // decoded first.
             _Vector10BitParser.Length = parameters.CompressedVectorLength_bytes;
-            short[] data = _Vector10BitParser.Parse(bytes);
+            short[] rawVector = _Vector10BitParser.Parse(bytes);
 
             var packet = new Packet(bytes);
-            packet.SetPacketContent(parameters, data);
+            packet.SetPacketContent(parameters, rawVector);
             return packet;
         }
     }

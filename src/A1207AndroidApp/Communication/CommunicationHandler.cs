@@ -30,8 +30,6 @@ namespace A1207AndroidApp.Communication
 
         public override void HandleMessage(Message msg)
         {
-            int st = msg.What;
-
             switch (msg.What)
             {
                 case MsgConstant.MESSAGE_READ:

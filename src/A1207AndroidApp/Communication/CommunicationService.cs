@@ -33,7 +33,7 @@ namespace A1207AndroidApp.Communication
         private readonly object _readLock = new object();
         private readonly CircularQueue<byte> _queue = new CircularQueue<byte>();
         private readonly StartFlagParser _startFlagParser = new StartFlagParser { StartPosition = A1207PacketParser.StartFlag_pos, Length = A1207PacketParser.StartFlag_len };
-        private readonly PacketSizeParser _sizeParser = new PacketSizeParser { StartPosition = A1207PacketParser.SizeSize_pos, Length = A1207PacketParser.SizeSize_len };
+        private readonly PacketSizeParser _sizeParser = new PacketSizeParser { StartPosition = A1207PacketParser.Size_pos, Length = A1207PacketParser.Size_len };
 
         private string _address;
         private BluetoothSocket _socket;
@@ -361,18 +361,18 @@ namespace A1207AndroidApp.Communication
                     }
 
                     BluetoothGattService service = (status == GattStatus.Success) ? gatt.GetService(GaugeServiceUuid) : null;
-                    BluetoothGattCharacteristic data = service?.GetCharacteristic(GaugeDataUuid);
-                    BluetoothGattCharacteristic write = service?.GetCharacteristic(GaugeWriteUuid);
+                    BluetoothGattCharacteristic dataCharacteristic = service?.GetCharacteristic(GaugeDataUuid);
+                    BluetoothGattCharacteristic writeCharacteristic = service?.GetCharacteristic(GaugeWriteUuid);
 
                     // Without the gauge's service it is not a gauge.
-                    if (data == null || write == null || !gatt.SetCharacteristicNotification(data, true))
+                    if (dataCharacteristic == null || writeCharacteristic == null || !gatt.SetCharacteristicNotification(dataCharacteristic, true))
                     {
                         _service.CloseLinks();
                         _service.Send(MsgConstant.MESSAGE_OPEN_FAILED, _address);
                         return;
                     }
 
-                    _service._writeCharacteristic = write;
+                    _service._writeCharacteristic = writeCharacteristic;
                     _service.StateLE = CommunicationState.Connected;
                     _service.ClearQueue();
                     _service.Send(MsgConstant.MESSAGE_DEVICE_NAME, _address);

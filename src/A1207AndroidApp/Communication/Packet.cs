@@ -267,24 +267,24 @@ namespace A1207AndroidApp.Communication
             int g1_level = -(int)Math.Abs(MathHelper.Clamp(MAX_VALUE * AppSettings.AscanStrobe1Amplitude / 100.0, 0, MAX_VALUE));
             int g2_level = -(int)Math.Abs(MathHelper.Clamp(MAX_VALUE * AppSettings.AscanStrobe2Amplitude / 100.0, 0, MAX_VALUE));
 
-            A1207Packet.BT_ParametersWithVector par = new A1207Packet.BT_ParametersWithVectorDelayed();
-            par.SetWrappie(Parameters.Wrappie);
-            par.SetRawVector(RawVector);
+            A1207Packet.BT_ParametersWithVector vectorParameters = new A1207Packet.BT_ParametersWithVectorDelayed();
+            vectorParameters.SetWrappie(Parameters.Wrappie);
+            vectorParameters.SetRawVector(RawVector);
 
             ResultData result1 = new ResultData(0.0, 0),
                        result2 = new ResultData(0.0, 0);
 
             if (PepType == PepType.IE)
             {
-                result1 = A1207Packet.ResultMath.CalculateBySingle(par, g1_min, g1_max, g1_level);
+                result1 = A1207Packet.ResultMath.CalculateBySingle(vectorParameters, g1_min, g1_max, g1_level);
                 if (AppSettings.Algorithm == AlgorithmType.TwoGates)
-                    result2 = A1207Packet.ResultMath.CalculateBySingle(par, g2_min, g2_max, g2_level);
+                    result2 = A1207Packet.ResultMath.CalculateBySingle(vectorParameters, g2_min, g2_max, g2_level);
             }
             if (PepType == PepType.RS)
             {
-                result1 = A1207Packet.ResultMath.Calculate5ByDual(par, g1_min, g1_max, g1_level);
+                result1 = A1207Packet.ResultMath.Calculate5ByDual(vectorParameters, g1_min, g1_max, g1_level);
                 if (AppSettings.Algorithm == AlgorithmType.TwoGates)
-                    result2 = A1207Packet.ResultMath.Calculate5ByDual(par, g2_min, g2_max, g2_level);
+                    result2 = A1207Packet.ResultMath.Calculate5ByDual(vectorParameters, g2_min, g2_max, g2_level);
             }
 
             double thicknessMm;
@@ -300,8 +300,7 @@ namespace A1207AndroidApp.Communication
 
         public static Packet CreateFromBytes(byte[] data)
         {
-            var serializer = new A1207PacketParser();
-            return serializer.Decode(data);
+            return new A1207PacketParser().Decode(data);
         }
     }
 }
