@@ -107,8 +107,7 @@ namespace A1207AndroidApp.Controls
 
                 public Java.Lang.Object[] NewArray(int size)
                 {
-                    Java.Lang.Object[] result = new AscanPlotSavedState[size];
-                    return result;
+                    return new AscanPlotSavedState[size];
                 }
 
             }
@@ -134,21 +133,21 @@ namespace A1207AndroidApp.Controls
             // The base state is wrapped, not replaced, so the PlotView's own state is restored
             // again through SuperState.
             IParcelable superState = base.OnSaveInstanceState();
-            AscanPlotSavedState ss = new AscanPlotSavedState(superState);
-            ss.IsStrobe1Selected = _strobe1.IsStrobeSelected;
-            ss.IsStrobe2Selected = _strobe2.IsStrobeSelected;
-            ss.Strobe1Visible = _strobe1.StrobeVisible;
-            ss.Strobe2Visible = _strobe2.StrobeVisible;
-            return ss;
+            AscanPlotSavedState savedState = new AscanPlotSavedState(superState);
+            savedState.IsStrobe1Selected = _strobe1.IsStrobeSelected;
+            savedState.IsStrobe2Selected = _strobe2.IsStrobeSelected;
+            savedState.Strobe1Visible = _strobe1.StrobeVisible;
+            savedState.Strobe2Visible = _strobe2.StrobeVisible;
+            return savedState;
         }
 
         protected override void OnRestoreInstanceState(IParcelable state)
         {
             // Only state written by OnSaveInstanceState carries gate flags. Any other parcelable
             // goes straight to the base class.
-            if (state is AscanPlotSavedState ss)
+            if (state is AscanPlotSavedState savedState)
             {
-                base.OnRestoreInstanceState(ss.SuperState);
+                base.OnRestoreInstanceState(savedState.SuperState);
 
                 // Gate amplitude and limits are reloaded from AppSettings rather than from the
                 // parcel. Each setter clamps the value and writes it back to settings, so values
@@ -158,18 +157,18 @@ namespace A1207AndroidApp.Controls
                 // stored Min above the old in-memory Max is lowered here.
                 _strobe1.StrobeMin = AppSettings.AscanStrobe1Min;
                 _strobe1.StrobeMax = AppSettings.AscanStrobe1Max;
-                _strobe1.StrobeVisible = ss.Strobe1Visible;
-                _strobe1.IsStrobeSelected = ss.IsStrobe1Selected;
+                _strobe1.StrobeVisible = savedState.Strobe1Visible;
+                _strobe1.IsStrobeSelected = savedState.IsStrobe1Selected;
                 // The text annotation keeps no state of its own. Its colour must be refreshed
                 // after every change to the gate's visibility or selection.
-                _anno1.SetVisibilityAndSelection(ss.Strobe1Visible, ss.IsStrobe1Selected);
+                _anno1.SetVisibilityAndSelection(savedState.Strobe1Visible, savedState.IsStrobe1Selected);
 
                 _strobe2.StrobeValue = AppSettings.AscanStrobe2Amplitude;
                 _strobe2.StrobeMin = AppSettings.AscanStrobe2Min;
                 _strobe2.StrobeMax = AppSettings.AscanStrobe2Max;
-                _strobe2.StrobeVisible = ss.Strobe2Visible;
-                _strobe2.IsStrobeSelected = ss.IsStrobe2Selected;
-                _anno2.SetVisibilityAndSelection(ss.Strobe2Visible, ss.IsStrobe2Selected);
+                _strobe2.StrobeVisible = savedState.Strobe2Visible;
+                _strobe2.IsStrobeSelected = savedState.IsStrobe2Selected;
+                _anno2.SetVisibilityAndSelection(savedState.Strobe2Visible, savedState.IsStrobe2Selected);
 
                 // After recreation the X range goes back to the visible window in settings, not to
                 // the last pan or zoom.
@@ -189,9 +188,9 @@ namespace A1207AndroidApp.Controls
         /// <summary>
         /// Bounds of the X axis range now on screen, in the axis's display unit.
         /// </summary>
-        public double ActualMinimumX => ((Axis)_axis.XAxis).ActualMinimum;
+        public double ActualMinimumX => _axis.XAxis.ActualMinimum;
 
-        public double ActualMaximumX => ((Axis)_axis.XAxis).ActualMaximum;
+        public double ActualMaximumX => _axis.XAxis.ActualMaximum;
 
         public bool IsStrobe1Selected => _strobe1.IsStrobeSelected;
 
@@ -415,7 +414,7 @@ namespace A1207AndroidApp.Controls
         /// </summary>
         public DataPoint InverseTransform(double x, double y)
         {
-            return ((Axis)_axis.XAxis).InverseTransform(x, y, (Axis)_axis.YAxis);
+            return _axis.XAxis.InverseTransform(x, y, _axis.YAxis);
         }
 
         /// <summary>
@@ -1359,8 +1358,7 @@ namespace A1207AndroidApp.Controls
                 // The output looks like "[1.00 - 3.50, 40%]". The limits are in the display unit
                 // with two decimals, and the amplitude is negated for a signal that is not
                 // rectified.
-                var text = string.Format("[{0} - {1}, {2}%]", min.ToString("F2"), max.ToString("F2"), amplitude);
-                return text;
+                return string.Format("[{0} - {1}, {2}%]", min.ToString("F2"), max.ToString("F2"), amplitude);
             }
 
             #region ctor
@@ -1403,7 +1401,7 @@ namespace A1207AndroidApp.Controls
             #region Fields
 
             protected StaticStrobeAnnotation _annotation;
-            protected OxyColor _unvisibleColor;
+            protected OxyColor _invisibleColor;
             protected OxyColor _unselectedColor;
             protected OxyColor _selectedColor;
 
@@ -1413,7 +1411,7 @@ namespace A1207AndroidApp.Controls
 
             public void InitializeAnnotation(Dictionary<string, OxyColor> Colors, float fontSize)
             {
-                _unvisibleColor = OxyColors.Transparent;
+                _invisibleColor = OxyColors.Transparent;
                 _unselectedColor = Colors["strobe-unselected"];
                 _selectedColor = Colors["strobe-selected"];
                 CreateAnnotation();
@@ -1448,7 +1446,7 @@ namespace A1207AndroidApp.Controls
                 }
                 else
                 {
-                    _annotation.TextColor = _unvisibleColor;
+                    _annotation.TextColor = _invisibleColor;
                 }
             }
         }
@@ -1498,8 +1496,7 @@ namespace A1207AndroidApp.Controls
                         // amplitude.
                         result *= -1;
                     }
-                    var resultText = result.ToString("F1") + "%";
-                    return resultText;
+                    return result.ToString("F1") + "%";
                 }
                 return "";
             }
@@ -1533,8 +1530,7 @@ namespace A1207AndroidApp.Controls
             /// </summary>
             public void SetResult(List<DataPoint> values)
             {
-                double? result;
-                result = null;
+                double? result = null;
                 if (values.Count > 0)
                 {
                     result = values[0].Y;

@@ -62,7 +62,7 @@ namespace A1207AndroidApp.Controls
                 // The upper bound is a sample count of 2720 minus the packet offset, converted to
                 // mm with the current velocity. A larger offset lowers the maximum thickness that
                 // can be shown.
-                get { return MathHelper.SampleToMm(2720.0 - PacketOffset, AppSettings.Velocity); }
+                get { return MathHelper.SampleToMm(A1207Packet.Const.VECTOR_LENGTH - PacketOffset, AppSettings.Velocity); }
             }
         }
 
@@ -142,16 +142,16 @@ namespace A1207AndroidApp.Controls
                 // Converts the pan amount to the display unit, offsets it by the axis Offset and
                 // maps it to a screen coordinate, which is what Axis.Pan(double) takes. The sign
                 // is negated so that a positive delta moves the view towards larger values.
-                double newMin = XAxis.Transform(-MathHelper.ToMeasureValue(valueDelta, AppSettings.Unit) + XAxis.Offset);
-                XAxis.Pan(newMin);
+                double screenDelta = XAxis.Transform(-MathHelper.ToMeasureValue(valueDelta, AppSettings.Unit) + XAxis.Offset);
+                XAxis.Pan(screenDelta);
 
                 StoreXAxisTransform();
             }
 
             public void PanY(double valueDelta)
             {
-                double newMin = YAxis.Transform(-MathHelper.ToMeasureValue(valueDelta, AppSettings.Unit) + YAxis.Offset);
-                YAxis.Pan(newMin);
+                double screenDelta = YAxis.Transform(-MathHelper.ToMeasureValue(valueDelta, AppSettings.Unit) + YAxis.Offset);
+                YAxis.Pan(screenDelta);
 
                 StoreYAxisTransform();
             }
@@ -577,11 +577,11 @@ namespace A1207AndroidApp.Controls
                 // range of 0..30 it is 20. A cursor left of this point puts its label on the right
                 // side of the line, and from this point on the label flips to the left, so the
                 // text stays inside the plot.
-                double minT = (AppSettings.VisualBscanMinX + 2*AppSettings.VisualBscanMaxX)/3.0;
+                double labelFlipX = (AppSettings.VisualBscanMinX + 2*AppSettings.VisualBscanMaxX)/3.0;
 
                 CursorAnnotation.X = cursorValue;
                 CursorAnnotation.Text = MathHelper.FormatMeasureValueAuto(this.CursorValue, AppSettings.Unit);
-                CursorAnnotation.TextHorizontalAlignment = this.CursorValue < minT ? HorizontalAlignment.Left : HorizontalAlignment.Right;
+                CursorAnnotation.TextHorizontalAlignment = this.CursorValue < labelFlipX ? HorizontalAlignment.Left : HorizontalAlignment.Right;
             }
 
             #region Constructor
@@ -685,27 +685,25 @@ namespace A1207AndroidApp.Controls
         protected override IParcelable OnSaveInstanceState()
         {
             IParcelable superState = base.OnSaveInstanceState();
-            BscanPlotSavedState state = new BscanPlotSavedState(superState)
+            return new BscanPlotSavedState(superState)
             {
                 Cursor = _cursor.CursorPosition,
                 IsCursorSelected = _cursor.IsCursorSelected
             };
-
-            return state;
         }
 
         protected override void OnRestoreInstanceState(IParcelable state)
         {
             // Any other state type is passed straight to the base class.
-            var state1 = state as BscanPlotSavedState;
-            if (state1 != null)
+            var savedState = state as BscanPlotSavedState;
+            if (savedState != null)
             {
-                base.OnRestoreInstanceState(state1.SuperState);
+                base.OnRestoreInstanceState(savedState.SuperState);
 
                 // The cursor is set before the zoom. Zoom calls Update, which clamps the cursor
                 // against the scan at that moment.
-                _cursor.SetCursorPosition(state1.Cursor);
-                _cursor.IsCursorSelected = state1.IsCursorSelected;
+                _cursor.SetCursorPosition(savedState.Cursor);
+                _cursor.IsCursorSelected = savedState.IsCursorSelected;
 
                 // Restore Zoom factor
                 Zoom(AppSettings.VisualBscanMinX, AppSettings.VisualBscanMaxX, AppSettings.VisualBscanMinY, AppSettings.VisualBscanMaxY);
@@ -745,7 +743,7 @@ namespace A1207AndroidApp.Controls
         {
             // Only a real change of the offset rebuilds the limits and data. Without this guard,
             // repeated calls with the same offset would clear and reload the series each time.
-            if (Math.Abs(_axisLimits.PacketOffset - packetOffset) > 1.401298464324817E-45)
+            if (Math.Abs(_axisLimits.PacketOffset - packetOffset) > float.Epsilon)
             {
                 _axisLimits.PacketOffset = packetOffset;
                 UpdateLimits();
@@ -861,10 +859,10 @@ namespace A1207AndroidApp.Controls
         public void StartZoomWith0()
         {
             // Keeps the current width and height of the view but moves its origin to zero.
-            double deltaMinX = AppSettings.VisualBscanMaxX - AppSettings.VisualBscanMinX;
-            double deltaMinY = AppSettings.VisualBscanMaxY - AppSettings.VisualBscanMinY;
+            double spanX = AppSettings.VisualBscanMaxX - AppSettings.VisualBscanMinX;
+            double spanY = AppSettings.VisualBscanMaxY - AppSettings.VisualBscanMinY;
 
-            Zoom(0, deltaMinX, 0, deltaMinY);
+            Zoom(0, spanX, 0, spanY);
         }
 
         /// <summary>
@@ -954,8 +952,7 @@ namespace A1207AndroidApp.Controls
 
         public bool FindCursor(double x)
         {
-            bool isFound = _cursor.HitCursor(x);
-            return isFound;
+            return _cursor.HitCursor(x);
         }
 
         public void PanCursor(double delta)
@@ -978,8 +975,7 @@ namespace A1207AndroidApp.Controls
 
         public DataPoint InverseTransform(double x, double y)
         {
-            DataPoint res = _axis.XAxis.InverseTransform(x, y, _axis.YAxis);
-            return res;
+            return _axis.XAxis.InverseTransform(x, y, _axis.YAxis);
         }
 
         #endregion

@@ -60,15 +60,15 @@ namespace A1207AndroidApp.Controls
         {
             _vibrator = (Vibrator) context.GetSystemService(Context.VibratorService);
 
-            TypedArray a = context.Theme.ObtainStyledAttributes(attrs, Resource.Styleable.CheckedButton, 0, 0);
+            TypedArray styledAttributes = context.Theme.ObtainStyledAttributes(attrs, Resource.Styleable.CheckedButton, 0, 0);
             try
             {
                 // Set through the field so inflating does not raise CheckedChanged.
-                _checked = a.GetBoolean(0, false);
+                _checked = styledAttributes.GetBoolean(Resource.Styleable.CheckedButton_android_checked, false);
             }
             finally
             {
-                a.Recycle();
+                styledAttributes.Recycle();
             }
         }
 
@@ -112,11 +112,10 @@ namespace A1207AndroidApp.Controls
         protected override IParcelable OnSaveInstanceState()
         {
             IParcelable superState = base.OnSaveInstanceState();
-            var state = new CheckedSavedState(superState)
+            return new CheckedSavedState(superState)
             {
                 Checked = Checked
             };
-            return state;
         }
 
         protected override void OnRestoreInstanceState(IParcelable state)
@@ -176,8 +175,7 @@ namespace A1207AndroidApp.Controls
 
             public Java.Lang.Object[] NewArray(int size)
             {
-                var array = new CheckedSavedState[size];
-                return array;
+                return new CheckedSavedState[size];
             }
         }
     }

@@ -20,8 +20,8 @@ namespace A1207AndroidApp.Controls
     public DisablableViewPager(Context context, IAttributeSet attrs) : base(context, attrs)
     {
       // The styled attributes are obtained but never used; they are recycled at once.
-      var a = context.Theme.ObtainStyledAttributes(attrs, Resource.Styleable.ViewPager, 0, 0);
-      a.Recycle();
+      var styledAttributes = context.Theme.ObtainStyledAttributes(attrs, Resource.Styleable.ViewPager, 0, 0);
+      styledAttributes.Recycle();
     }
 
     public override bool OnInterceptTouchEvent(MotionEvent ev)

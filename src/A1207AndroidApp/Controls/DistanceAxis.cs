@@ -40,8 +40,8 @@ namespace A1207AndroidApp.Controls
 			// The factor sets the minimum gap between an end label and its neighbour tick, as a
 			// fraction of the step. Larger maxima use larger factors. Example: a max of 50 with
 			// step 10 gives a gap of 0.38*10=3.8.
-			double  factorIndex = ActualMaximum < 10 ? Factors[0] : ActualMaximum < 100 ? Factors[1] : ActualMaximum < 1000 ? Factors[2] : ActualMaximum < 10000 ? Factors[3] : Factors[4];
-			double  minDistance	= factorIndex * majorStep;
+			double  factor = ActualMaximum < 10 ? Factors[0] : ActualMaximum < 100 ? Factors[1] : ActualMaximum < 1000 ? Factors[2] : ActualMaximum < 10000 ? Factors[3] : Factors[4];
+			double  minDistance	= factor * majorStep;
 			
 			// If the edge tick is closer than minDistance, it is replaced by the edge value, so
 			// the labels do not overlap. Example: ticks 10,20 with min 8.5 give a margin of 1.5,

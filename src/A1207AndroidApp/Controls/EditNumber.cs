@@ -51,23 +51,23 @@ namespace A1207AndroidApp.Controls
             // n an extra argument for the defStyle. This is a default style to apply when the
             // attribute is not specified in XML. We pass 0 to indicate that we dont want to apply
             // a default.
-            TypedArray a = context.Theme.ObtainStyledAttributes(attrs, Resource.Styleable.EditNumber, 0, 0);
+            TypedArray styledAttributes = context.Theme.ObtainStyledAttributes(attrs, Resource.Styleable.EditNumber, 0, 0);
             try
             {
                 // Styleable indices: 0 is decimals, 1 is max, 2 is min; a missing attribute leaves
                 // the range unbounded.
-                MinValue = a.GetFloat(2, DEFAULT_MIN);
-                MaxValue = a.GetFloat(1, DEFAULT_MAX);
+                MinValue = styledAttributes.GetFloat(Resource.Styleable.EditNumber_minValue, DEFAULT_MIN);
+                MaxValue = styledAttributes.GetFloat(Resource.Styleable.EditNumber_maxValue, DEFAULT_MAX);
                 // -1 means no fixed decimal count, so the value is formatted with the default
                 // float format.
-                Decimals = a.GetInt(0, -1);
+                Decimals = styledAttributes.GetInt(Resource.Styleable.EditNumber_decimals, -1);
 
                 // Seeds the rollback text so the first rejected edit has something to restore.
                 _oldText = Text;
             }
             finally
             {
-                a.Recycle();
+                styledAttributes.Recycle();
             }
 
             // Here we hook ourselves to our own TextChanged event
@@ -147,10 +147,10 @@ namespace A1207AndroidApp.Controls
                 source = source.Insert(SelectionStart, ".");
             }
 
-            var last = source.Substring(SelectionStart);
+            var afterCursor = source.Substring(SelectionStart);
             // A single trailing "0" after the cursor is dropped, so typing over a placeholder zero
             // does not leave it behind.
-            if (SelectionStart > 0 && last == "0")
+            if (SelectionStart > 0 && afterCursor == "0")
             {
                 source = source.Remove(SelectionStart);
             }

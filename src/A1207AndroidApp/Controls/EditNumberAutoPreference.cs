@@ -43,8 +43,8 @@ namespace A1207AndroidApp.Controls
             // Stored text is millimetres; unparseable text shows as 0.
             get
             {
-                double result = MathHelper.NumberFromString(base.Text, 0d);
-                return MathHelper.FormatMeasureValueAuto(result, AppSettings.Unit);
+                double millimetres = MathHelper.NumberFromString(base.Text, 0d);
+                return MathHelper.FormatMeasureValueAuto(millimetres, AppSettings.Unit);
             }
 
             set
@@ -60,9 +60,9 @@ namespace A1207AndroidApp.Controls
                 {
                     // Input is in the user's unit, so it is reverted before storing; unparseable
                     // input becomes 0.
-                    double result = MathHelper.ToMeasureValueRevert(MathHelper.NumberFromString(value, 0d), AppSettings.Unit);
+                    double millimetres = MathHelper.ToMeasureValueRevert(MathHelper.NumberFromString(value, 0d), AppSettings.Unit);
 
-                    base.Text = MathHelper.FormatMeasureValue(result, MeasureUnit.Mm);
+                    base.Text = MathHelper.FormatMeasureValue(millimetres, MeasureUnit.Mm);
                 }
             }
         }

@@ -62,24 +62,23 @@ namespace A1207AndroidApp.Controls
             {
                 // The stored millimetre text is converted to the display unit on read, so callers
                 // see the user's unit.
-                double number = MathHelper.NumberFromString(base.Text, 0d);
-                string value = MathHelper.FormatMeasureValueAuto(number, AppSettings.Unit);
-                return value;
+                double millimetres = MathHelper.NumberFromString(base.Text, 0d);
+                return MathHelper.FormatMeasureValueAuto(millimetres, AppSettings.Unit);
             }
             set
             {
-                double num = MathHelper.NumberFromString(value, 0d);
+                double number = MathHelper.NumberFromString(value, 0d);
                 // During the initial preferences setup the incoming value is already in
                 // millimetres and is stored as is; otherwise it is converted back from the display
                 // unit first.
                 if (SettingsHelper.GetBoolean("set_preferences_init", false))
                 {
-                    base.Text = MathHelper.FormatMeasureValue(num, MeasureUnit.Mm);
+                    base.Text = MathHelper.FormatMeasureValue(number, MeasureUnit.Mm);
                 }
                 else
                 {
-                    double num2 = MathHelper.ToMeasureValueRevert(num, AppSettings.Unit);
-                    base.Text = MathHelper.FormatMeasureValue(num2, MeasureUnit.Mm);
+                    double millimetres = MathHelper.ToMeasureValueRevert(number, AppSettings.Unit);
+                    base.Text = MathHelper.FormatMeasureValue(millimetres, MeasureUnit.Mm);
                 }
 
                 UpdateSummary();
@@ -90,10 +89,8 @@ namespace A1207AndroidApp.Controls
         {
             // Reads the persisted millimetre value by Key, so it shows what is saved, not any
             // pending edit.
-            double number = SettingsHelper.GetStringAsNumber(Key, 0);
-            string value1 = MathHelper.FormatMeasureValueAuto(number, AppSettings.Unit);
-            string value = value1 + " " + GuiHelper.GetLengthUnitText(Context, AppSettings.Unit);
-            Summary = value;
+            double millimetres = SettingsHelper.GetStringAsNumber(Key, 0);
+            Summary = MathHelper.FormatMeasureValueAuto(millimetres, AppSettings.Unit) + " " + GuiHelper.GetLengthUnitText(Context, AppSettings.Unit);
         }
 
         #endregion

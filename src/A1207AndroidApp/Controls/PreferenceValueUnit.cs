@@ -83,13 +83,13 @@ namespace A1207AndroidApp.Controls
 
         protected void UpdateSummary()
         {
-            string value = Text;
+            string summary = Text;
             if (_UnitId != -1)
             {
-                value += " " + Context.GetText(_UnitId);
+                summary += " " + Context.GetText(_UnitId);
             }
 
-            Summary = value;
+            Summary = summary;
         }
 
         #endregion
