@@ -430,9 +430,9 @@ namespace A1207AndroidApp.Fragments
             var builder = new AlertDialog.Builder(_context);
             builder.SetCancelable(true);
             builder.SetTitle(Resource.String.GatePopupSelect);
-            builder.SetNegativeButton(Resource.String.ButtonCancel, (or, er) =>
+            builder.SetNegativeButton(Resource.String.ButtonCancel, (dialog, args) =>
             {
-                ((AlertDialog)or).Dismiss();
+                ((AlertDialog)dialog).Dismiss();
             });
 
             var adapter = new SingleImageAdapter(_context, new List<SingleImageAdapterItem>
@@ -443,7 +443,7 @@ namespace A1207AndroidApp.Fragments
 
             // Dialog index 0 is gate 1 and index 1 is gate 2, matching the adapter list order
             // above.
-            builder.SetSingleChoiceItems(adapter, _isSecondGateButtonState ? 1 : 0, (or, args) =>
+            builder.SetSingleChoiceItems(adapter, _isSecondGateButtonState ? 1 : 0, (dialog, args) =>
             {
                 if (args.Which == 0)
                 {
@@ -472,7 +472,7 @@ namespace A1207AndroidApp.Fragments
 
                 FixInteractionInGui();
 
-                ((AlertDialog)or).Dismiss();
+                ((AlertDialog)dialog).Dismiss();
             });
 
             builder.Create().Show();
@@ -489,9 +489,9 @@ namespace A1207AndroidApp.Fragments
             var builder = new AlertDialog.Builder(_context);
             builder.SetCancelable(true);
             builder.SetTitle(Resource.String.GatePopupSelect);
-            builder.SetNegativeButton(Resource.String.ButtonCancel, (or, er) =>
+            builder.SetNegativeButton(Resource.String.ButtonCancel, (dialog, args) =>
             {
-                ((AlertDialog)or).Dismiss();
+                ((AlertDialog)dialog).Dismiss();
             });
 
             var adapter = new SingleImageAdapter(_context, new List<SingleImageAdapterItem>
@@ -501,7 +501,7 @@ namespace A1207AndroidApp.Fragments
             });
 
             // Dialog index 0 is zoom and index 1 is gain, matching the adapter list order.
-            builder.SetSingleChoiceItems(adapter, _isZoomButtonState ? 0 : 1, (or, args) =>
+            builder.SetSingleChoiceItems(adapter, _isZoomButtonState ? 0 : 1, (dialog, args) =>
             {
                 if (args.Which == 0)
                 {
@@ -530,7 +530,7 @@ namespace A1207AndroidApp.Fragments
 
                 FixInteractionInGui();
 
-                ((AlertDialog)or).Dismiss();
+                ((AlertDialog)dialog).Dismiss();
             });
 
             builder.Create().Show();
@@ -550,11 +550,11 @@ namespace A1207AndroidApp.Fragments
             var builder = new AlertDialog.Builder(_context);
             builder.SetCancelable(true);
             builder.SetTitle(Resource.String.AlgorithmPopupSelect);
-            builder.SetNegativeButton(Resource.String.ButtonCancel, (or, er) =>
+            builder.SetNegativeButton(Resource.String.ButtonCancel, (dialog, args) =>
             {
-                ((AlertDialog)or).Dismiss();
+                ((AlertDialog)dialog).Dismiss();
             });
-            builder.SetSingleChoiceItems(new SingleImageAdapter(_context, _algorithms.Cast<SingleImageAdapterItem>().ToList()), _selectedAlgorithmIndex, (or, args) =>
+            builder.SetSingleChoiceItems(new SingleImageAdapter(_context, _algorithms.Cast<SingleImageAdapterItem>().ToList()), _selectedAlgorithmIndex, (dialog, args) =>
             {
                 _selectedAlgorithmIndex = args.Which;
                 // Persists the choice so InitState restores it next time.
@@ -572,7 +572,7 @@ namespace A1207AndroidApp.Fragments
                 // Raised after the setting and the gate flag are updated, so handlers see the new
                 // state.
                 AlgorithmChangedEvent?.Invoke();
-                ((AlertDialog)or).Dismiss();
+                ((AlertDialog)dialog).Dismiss();
             });
             builder.Create().Show();
         }

@@ -268,12 +268,12 @@ namespace A1207AndroidApp.Fragments
             var builder = new AlertDialog.Builder(_context);
             builder.SetCancelable(true);
             builder.SetTitle(Resource.String.label_measure_clear_confirm);
-            builder.SetNegativeButton(Resource.String.label_cancel, (or, er) =>
+            builder.SetNegativeButton(Resource.String.label_cancel, (dialog, args) =>
             {
-                ((Android.App.Dialog)or).Dismiss();
+                ((Android.App.Dialog)dialog).Dismiss();
             });
             var adapter = new SingleImageAdapter(_context, new List<SingleImageAdapterItem>(new[] { _clearItem, _loadItem }));
-            builder.SetSingleChoiceItems(adapter, -1, (or, args) =>
+            builder.SetSingleChoiceItems(adapter, -1, (dialog, args) =>
             {
                 var which = args.Which;
                 if (which == 0) // clear
@@ -284,7 +284,7 @@ namespace A1207AndroidApp.Fragments
                 {
                     LoadEvent?.Invoke();
                 }
-                ((Android.App.Dialog)or).Dismiss();
+                ((Android.App.Dialog)dialog).Dismiss();
             });
             builder.Create().Show();
         }

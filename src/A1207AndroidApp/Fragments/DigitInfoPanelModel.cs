@@ -23,7 +23,7 @@ namespace A1207AndroidApp.Fragments
             var textResultTitle = view.FindViewById<TextView>(Resource.Id.text_counter);
             // A long press on the result title raises UnitChangedEvent. The owner performs the
             // unit toggle.
-            textResultTitle.LongClick += (a, b) =>
+            textResultTitle.LongClick += (sender, e) =>
             {
                 UnitChangedEvent?.Invoke();
             };
@@ -68,7 +68,7 @@ namespace A1207AndroidApp.Fragments
                 unit);
         }
 
-        public void CleatResultValue()
+        public void ClearResultValue()
         {
             _textResultValue.Text = "00.00";
         }

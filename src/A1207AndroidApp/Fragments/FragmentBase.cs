@@ -315,15 +315,15 @@ namespace A1207AndroidApp.Fragments
 
       // Cell edit mode is overwriting of currently selected cell (third button does that)
 
-      int cellToOverwrite;
+      int savedCellIndex;
       bool isInEditMode = SettingsHelper.GetBoolean("set_cell_edit_mode", false);
       // Edit mode replaces the selected cell in place. This assumes data.Cell is a valid index
       // whenever the group has cells.
       if (isInEditMode && data.Items[iGroup].Cells.Count > 0)
       {
-        cellToOverwrite = data.Cell;
-        data.Items[iGroup].Cells[cellToOverwrite].Clear();
-        data.Items[iGroup].Cells[cellToOverwrite] = cell;
+        savedCellIndex = data.Cell;
+        data.Items[iGroup].Cells[savedCellIndex].Clear();
+        data.Items[iGroup].Cells[savedCellIndex] = cell;
       }
       else // adding new cell is different: there can be not enough cells to replace
       {
@@ -336,28 +336,28 @@ namespace A1207AndroidApp.Fragments
         if (iCell >= count - 1) //length-1 is the maximum index in the collection
         {
           data.Items[iGroup].Cells.Add(cell);
-          cellToOverwrite = count; // new cell is added and it is the LAST cell in the list of cells, so its index is:
+          savedCellIndex = count; // new cell is added and it is the LAST cell in the list of cells, so its index is:
         }
         else
         {
-          cellToOverwrite = iCell + 1;
-          data.Items[iGroup].Cells.Insert(cellToOverwrite, cell);
+          savedCellIndex = iCell + 1;
+          data.Items[iGroup].Cells.Insert(savedCellIndex, cell);
         }
       }
 
       // The saved cell becomes the selection, so consecutive saves keep their order.
-      data.Cell = cellToOverwrite; // select new cell
+      data.Cell = savedCellIndex; // select new cell
     }
 
     //------------------------------------------------------------
 
     protected void SaveBscanMeasurement(MeasureBscan data, View view)
 		{
-			var description = FileHelper.GetFreshFileName();
+			var fileBaseName = FileHelper.GetFreshFileName();
 			if(view != null)
-				FileHelper.SaveBscanScreenshot(view, description);
+				FileHelper.SaveBscanScreenshot(view, fileBaseName);
 
-			FileHelper.SaveBscanData(data, description);
+			FileHelper.SaveBscanData(data, fileBaseName);
 		}
 
     //------------------------------------------------------------

@@ -189,7 +189,7 @@ namespace A1207AndroidApp.Fragments
             });
         }
 
-        protected void PerformMeasureSave(object obj)
+        protected void PerformMeasureSave(object state)
         {
             // The plot size is stored before saving, presumably so the saved image matches what is
             // on screen.
@@ -210,7 +210,7 @@ namespace A1207AndroidApp.Fragments
         {
             double gain = AppSettings.Gain + step;
             // Gain is kept within 0..60. For example, 58 + 5 is stored as 60.
-            gain = MathHelper.Clamp(gain, 0, 60);
+            gain = MathHelper.Clamp(gain, Consts.HARDWARE_GAIN_MIN, Consts.HARDWARE_GAIN_MAX);
 
             AppSettings.Gain = gain;
         }
@@ -447,15 +447,15 @@ namespace A1207AndroidApp.Fragments
                 double mm = dp.X;
                 if (AppSettings.Unit == MeasureUnit.Inch)
                     mm = MathHelper.InchToMm(mm);
-                double py = Math.Abs(dp.Y);
+                double amplitude = Math.Abs(dp.Y);
 
                 // In manual mode a double tap selects the gate under the finger. If no gate is
                 // hit, it leaves gate mode for zoom, and if already zooming it resets the zoom. In
                 // auto mode it returns to the auto-zoom window.
                 if (AppSettings.Mode == TactMode.Manual)
                 {
-                    bool isGate1 = _plot.FindStrobe1(mm, py);
-                    bool isGate2 = _plot.FindStrobe2(mm, py);
+                    bool isGate1 = _plot.FindStrobe1(mm, amplitude);
+                    bool isGate2 = _plot.FindStrobe2(mm, amplitude);
                     if (isGate1)
                     {
                         _state.SetInteractionByPlot(AscanInteractionType.Gate1);
@@ -502,12 +502,12 @@ namespace A1207AndroidApp.Fragments
                     double mm = dp.X;
                     if (AppSettings.Unit == MeasureUnit.Inch)
                         mm = MathHelper.InchToMm(mm);
-                    double py = Math.Abs(dp.Y);
+                    double amplitude = Math.Abs(dp.Y);
 
                     if (_state.InteractionType == AscanInteractionType.Gate1)
-                        _plot.PanStrobe1At(mm, py);
+                        _plot.PanStrobe1At(mm, amplitude);
                     if (_state.InteractionType == AscanInteractionType.Gate2)
-                        _plot.PanStrobe2At(mm, py);
+                        _plot.PanStrobe2At(mm, amplitude);
 
                     DataChangedEvent?.Invoke();
                 }
@@ -522,12 +522,12 @@ namespace A1207AndroidApp.Fragments
                 bool isZoomGesture = touches.Length > 1;
 
                 OxyTouchEventArgs touch = new OxyTouchEventArgs(touches, _previousTouchPoints);
-                ScreenPoint p = touch.Position;
+                ScreenPoint position = touch.Position;
                 // The previous finger position, so pans use the data-space difference between the
                 // last and current points.
-                ScreenPoint pp = p - touch.DeltaTranslation;
-                DataPoint dp1 = _plot.InverseTransform(pp.X, pp.Y);
-                DataPoint dp2 = _plot.InverseTransform(p.X, p.Y);
+                ScreenPoint previousPosition = position - touch.DeltaTranslation;
+                DataPoint previousData = _plot.InverseTransform(previousPosition.X, previousPosition.Y);
+                DataPoint currentData = _plot.InverseTransform(position.X, position.Y);
 
                 if (_state.InteractionType == AscanInteractionType.Zoom)
                 {
@@ -535,10 +535,10 @@ namespace A1207AndroidApp.Fragments
                     {
                         ScreenVector delta = GetIndependentScale(touches, _previousTouchPoints);
                         // The zoom is centred at the current finger position in data coordinates.
-                        _plot.ZoomAt(delta.X, delta.Y, dp2.X, dp2.Y);
+                        _plot.ZoomAt(delta.X, delta.Y, currentData.X, currentData.Y);
                     }
                     else
-                        _plot.Pan(pp, p);
+                        _plot.Pan(previousPosition, position);
                 }
 
                 if (_state.InteractionType == AscanInteractionType.Gate1 && AppSettings.Mode == TactMode.Manual)
@@ -549,8 +549,8 @@ namespace A1207AndroidApp.Fragments
                     }
                     else
                     {
-                        double panX = dp2.X - dp1.X;
-                        double panY = dp2.Y - dp1.Y;
+                        double panX = currentData.X - previousData.X;
+                        double panY = currentData.Y - previousData.Y;
                         // Only X is converted. Y is amplitude and has no unit.
                         if (AppSettings.Unit == MeasureUnit.Inch)
                             panX = MathHelper.InchToMm(panX);
@@ -566,8 +566,8 @@ namespace A1207AndroidApp.Fragments
                     }
                     else
                     {
-                        double panX = dp2.X - dp1.X;
-                        double panY = dp2.Y - dp1.Y;
+                        double panX = currentData.X - previousData.X;
+                        double panY = currentData.Y - previousData.Y;
                         if (AppSettings.Unit == MeasureUnit.Inch)
                             panX = MathHelper.InchToMm(panX);
                         _plot.PanStrobe2(panX, panY);

@@ -51,8 +51,7 @@ namespace A1207AndroidApp.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var view = inflater.Inflate(Resource.Layout.layout_bscan, container, false);
-            return view;
+            return inflater.Inflate(Resource.Layout.layout_bscan, container, false);
         }
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)

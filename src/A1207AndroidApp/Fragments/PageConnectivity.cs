@@ -100,8 +100,7 @@ namespace A1207AndroidApp.Fragments
             var context = Activity;
             if (context != null)
             {
-                var source = new DeviceAdapter(context, _devices);
-                _listDevices.Adapter = source;
+                _listDevices.Adapter = new DeviceAdapter(context, _devices);
             }
         }
 
@@ -125,14 +124,14 @@ namespace A1207AndroidApp.Fragments
                 return;
             }
         
-            var items = device.Name.Trim().Split(':');
-            var devName = items[0];
-            if (items.Length < 2 || devName != "A1207")
+            var nameParts = device.Name.Trim().Split(':');
+            var devName = nameParts[0];
+            if (nameParts.Length < 2 || devName != "A1207")
             {
                 return;
             }
         
-            var devSerial = items[1];
+            var devSerial = nameParts[1];
             var newItem = new Device
             {
                 Name = devName,
@@ -180,8 +179,7 @@ namespace A1207AndroidApp.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var view = inflater.Inflate(Resource.Layout.FragmentConnectivity, container, false);
-            return view;
+            return inflater.Inflate(Resource.Layout.FragmentConnectivity, container, false);
         }
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)
@@ -189,7 +187,7 @@ namespace A1207AndroidApp.Fragments
             base.OnViewCreated(view, savedInstanceState);
 
             _refresh = view.FindViewById<ImageView>(Resource.Id.image_refresh);
-            _refresh.Click += (a, b) => { Update(); };
+            _refresh.Click += (sender, e) => { Update(); };
 
             _listDevices = view.FindViewById<ListView>(Resource.Id.listview_devices_list);
             _listDevices.Adapter = new DeviceAdapter(Activity, new List<Device>());

@@ -28,8 +28,7 @@ namespace A1207AndroidApp.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var view = inflater.Inflate(Resource.Layout.FragmentDigit, container, false);
-            return view;
+            return inflater.Inflate(Resource.Layout.FragmentDigit, container, false);
         }
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)
@@ -95,7 +94,7 @@ namespace A1207AndroidApp.Fragments
                 }
                 else
                 {
-                    _infoModel.CleatResultValue();
+                    _infoModel.ClearResultValue();
                 }
 
                 _infoModel.SetPepAndMethod(packet.PepType, packet.AutoMethod);

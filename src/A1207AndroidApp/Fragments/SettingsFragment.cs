@@ -135,8 +135,8 @@ namespace A1207AndroidApp.Fragments
 
 							// The document URI path is turned into a file path: the text after the
 							// last ':' is treated as relative to external storage.
-							var tmp = path.Split(':');
-							var file = tmp.Length > 0 ? tmp[tmp.Length - 1] : uri.Path;
+							var pathParts = path.Split(':');
+							var file = pathParts.Length > 0 ? pathParts[pathParts.Length - 1] : uri.Path;
 
 							var storageDir = Environment.ExternalStorageDirectory.AbsolutePath;
 							var filename = storageDir + "/" + file;
