@@ -5,8 +5,8 @@ namespace A1207AndroidApp.Measures
 {
     public class ACFStrobe
     {
-        public static int StartInterval => 75;
-        public static int EndInterval => 275;
+        public static int StartInterval => A1207Packet.Const.MIN_DELAY_ACF;
+        public static int EndInterval => A1207Packet.Const.MAX_DELAY_ACF;
 
         /// <summary>
         /// The strobe spans fixed samples 75 to 275, shifted back by the packet delay and converted

@@ -114,14 +114,14 @@ namespace A1207AndroidApp.Measures
         {
             get 
             {
-                var i = Group;
+                var groupIndex = Group;
 
-                if (_cell >= 0 && i >=0 && _cell < Items[i].Cells.Count )
+                if (_cell >= 0 && groupIndex >=0 && _cell < Items[groupIndex].Cells.Count )
                 {
                     return _cell;
                 }
 
-                if (i >= 0 && Items[i].Cells.Count > 0)
+                if (groupIndex >= 0 && Items[groupIndex].Cells.Count > 0)
                 {
                     return 0;
                 }
@@ -131,13 +131,13 @@ namespace A1207AndroidApp.Measures
 
             set 
             {
-                var i = Group;
+                var groupIndex = Group;
 
-                if (i >= 0)
+                if (groupIndex >= 0)
                 {
-                    if (value >= Items[i].Cells.Count)
+                    if (value >= Items[groupIndex].Cells.Count)
                     {
-                        value = Items[i].Cells.Count > 0 ? 0 : -1;
+                        value = Items[groupIndex].Cells.Count > 0 ? 0 : -1;
                     }
                 }
 

@@ -90,10 +90,10 @@ namespace A1207AndroidApp.Utils
             var N = data.Length;
             for (var i = 1; i < N; i++)
             {
-                var tmp = Math.Abs((int)data[i]);
-                if (tmp > value)
+                var magnitude = Math.Abs((int)data[i]);
+                if (magnitude > value)
                 {
-                    value = tmp;
+                    value = magnitude;
                     index = i;
                 }
             }

@@ -15,8 +15,7 @@ namespace A1207AndroidApp.Utils
         /// </summary>
         public static long DatetimeToTimestamp(DateTime datetime)
         {
-            var datetimeOffset = new DateTimeOffset(datetime.ToLocalTime());
-            return datetimeOffset.ToUnixTimeSeconds();
+            return new DateTimeOffset(datetime.ToLocalTime()).ToUnixTimeSeconds();
         }
     }
 }

@@ -12,11 +12,11 @@ namespace A1207AndroidApp.Utils
         {
             if (!typeof(T).IsEnum) throw new ArgumentException(string.Format("Argumnent {0} is not an Enum", typeof(T).FullName));
 
-            T[] Arr = (T[])Enum.GetValues(src.GetType());
-            int j = Array.IndexOf<T>(Arr, src) + 1;
-            if (j < Arr.Length)
-                return Arr[j];
-            return Arr[0];
+            T[] values = (T[])Enum.GetValues(src.GetType());
+            int index = Array.IndexOf<T>(values, src) + 1;
+            if (index < values.Length)
+                return values[index];
+            return values[0];
         }
 
         /// <summary>
@@ -27,11 +27,11 @@ namespace A1207AndroidApp.Utils
         {
             if (!typeof(T).IsEnum) throw new ArgumentException(string.Format("Argumnent {0} is not an Enum", typeof(T).FullName));
 
-            T[] Arr = (T[])Enum.GetValues(src.GetType());
-            int j = Array.IndexOf<T>(Arr, src) - 1;
-            if (j >= 0)
-                return Arr[j];
-            return Arr[Arr.Length - 1];
+            T[] values = (T[])Enum.GetValues(src.GetType());
+            int index = Array.IndexOf<T>(values, src) - 1;
+            if (index >= 0)
+                return values[index];
+            return values[values.Length - 1];
         }
     }
 }

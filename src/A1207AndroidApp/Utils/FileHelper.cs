@@ -29,8 +29,7 @@ namespace A1207AndroidApp.Utils
             {
                 // Data lives in a folder under the shared external storage root, so it needs the
                 // storage permission.
-                var path = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath + "/A1207/";
-                return path;
+                return Android.OS.Environment.ExternalStorageDirectory.AbsolutePath + "/A1207/";
             }
         }
 
@@ -102,9 +101,9 @@ namespace A1207AndroidApp.Utils
 
             CheckAscanFolders();
 
-            var m_strFilePath = DATA_FILE;
+            var filePath = DATA_FILE;
             var lines = MeasureData.Serialize(data);
-            File.WriteAllLines(m_strFilePath, lines);
+            File.WriteAllLines(filePath, lines);
         }
 
         public static MeasureData LoadDataFromFile()
@@ -235,11 +234,11 @@ namespace A1207AndroidApp.Utils
         /// </summary>
         public static FileInfo[] GetBscanList()
         {
-            var d = new DirectoryInfo(BSCANS_PATH);
-            if (!d.Exists)
+            var directory = new DirectoryInfo(BSCANS_PATH);
+            if (!directory.Exists)
                 return new FileInfo[0];
 
-            var pngFiles = d.GetFiles(searchPattern: "*" + SCREENSHOT_EXTENSION, searchOption: SearchOption.TopDirectoryOnly);
+            var pngFiles = directory.GetFiles(searchPattern: "*" + SCREENSHOT_EXTENSION, searchOption: SearchOption.TopDirectoryOnly);
             return pngFiles;
         }
 

@@ -13,15 +13,13 @@ namespace A1207AndroidApp.Utils
         /// </summary>
         public static String Serialize (Object data, Boolean pretty = false)
         {
-            var result = JsonConvert.SerializeObject(data, new JsonSerializerSettings
+            return JsonConvert.SerializeObject(data, new JsonSerializerSettings
             {
                 Formatting = pretty ? Formatting.Indented : Formatting.None,
                 ContractResolver = new CamelCasePropertyNamesContractResolver(),
                 NullValueHandling = NullValueHandling.Ignore,
                 ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             });
-
-            return result;
         }
 
         /// <summary>
@@ -30,9 +28,7 @@ namespace A1207AndroidApp.Utils
         /// </summary>
         public static T Deserialize<T> (String data)
         {
-            var result = JsonConvert.DeserializeObject<T>(data);
-
-            return result;
+            return JsonConvert.DeserializeObject<T>(data);
         }
     }
 }

@@ -301,7 +301,7 @@ namespace A1207AndroidApp.Utils
         public static double MmToSample(this double value, double velocity)
         {
             var meters = value / 1000.0;
-            return Math.Round((meters * 50000000.0 * 2.0) / velocity);
+            return Math.Round((meters * Consts.SAMPLING_FREQUENCY * 2.0) / velocity);
         }
 
         /// <summary>
@@ -311,9 +311,9 @@ namespace A1207AndroidApp.Utils
         public static double SampleToMm(this double sample, double velocity)
         {
             double val = sample * velocity;
-            double Mlen = val / 100000000.0;
+            double meters = val / 100000000.0;
 
-            return Mlen * 1000.0;
+            return meters * 1000.0;
         }
 
         public static double SampleToMm(this int sample, double velocity) => SampleToMm((double)sample, velocity);
@@ -369,43 +369,43 @@ namespace A1207AndroidApp.Utils
             // Values under 10 keep hundredths and values from 10 up keep tenths. For example,
             // 3.14159 becomes 31415.9, then 3142, then 314, and finally 3.14. The choice depends
             // on the raw input, not the rounded result.
-            double a = value * 10000;
+            double scaled = value * 10000;
 
-            int num;
+            int digitsToDrop;
             int powOfTen;
 
             if (value < 10)
             {
-                num = 2;
+                digitsToDrop = 2;
                 powOfTen = 100;
             }
             else
             {
-                num = 3;
+                digitsToDrop = 3;
                 powOfTen = 10;
             }
 
             // Each pass adds half a unit, divides by ten and truncates toward zero, so rounding
             // happens one digit at a time. For example, 12.2 becomes 12200, then 1220, then 122.
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < digitsToDrop; i++)
             {
-                a += 5;
-                a /= 10;
-                a = Fix(a);
+                scaled += 5;
+                scaled /= 10;
+                scaled = Fix(scaled);
             }
 
             // From 10 up, an even tenths count gets 0.01 added, so 12.2 becomes 12.21 while 12.3
-            // stays 12.3. After Fix, a is a whole number, so this is an exact evenness test.
-            if (Math.Abs(a % 2) < TOLERANCE && value >= 10)
+            // stays 12.3. After Fix, scaled is a whole number, so this is an exact evenness test.
+            if (Math.Abs(scaled % 2) < TOLERANCE && value >= 10)
             {
-                a = a / powOfTen + 0.01;
+                scaled = scaled / powOfTen + 0.01;
             }
             else
             {
-                a /= powOfTen;
+                scaled /= powOfTen;
             }
 
-            return a;
+            return scaled;
         }
     }
 }

@@ -28,9 +28,7 @@ namespace A1207AndroidApp.Utils
             var sp = PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context);
 
             var text = sp.GetString(key, defaultValue.ToString());
-            var result = MathHelper.NumberFromString(text, defaultValue);
-
-            return result;
+            return MathHelper.NumberFromString(text, defaultValue);
         }
 
         public static double GetStringAsNumber(string key, double defaultValue = 0)
@@ -40,9 +38,7 @@ namespace A1207AndroidApp.Utils
             // The default is formatted with a dot so it parses the same as saved values in any
             // culture. For example 5920 becomes "5920.00" even under a comma locale.
             var text = sp.GetString(key, defaultValue.ToString("F").Replace(",", "."));
-            var result = MathHelper.NumberFromString(text, defaultValue);
-
-            return result;
+            return MathHelper.NumberFromString(text, defaultValue);
         }
 
         /// <summary>
