@@ -23,7 +23,7 @@ namespace A1207AndroidApp.Fragments
             var textResultTitle = view.FindViewById<TextView>(Resource.Id.text_counter);
             // A long press on the result title raises UnitChangedEvent. The owner performs the
             // unit toggle.
-            textResultTitle.LongClick += (sender, e) =>
+            textResultTitle.LongClick += (sender, args) =>
             {
                 UnitChangedEvent?.Invoke();
             };

@@ -38,7 +38,7 @@ namespace A1207AndroidApp.Fragments
             _context = context;
                 
             var menuGroup = view.FindViewById<ImageView>(Resource.Id.image_menu_group);
-            menuGroup.Click += (sender, e) =>
+            menuGroup.Click += (s, e) =>
             {
                 var layout = inflater.Inflate(Resource.Layout.layout_menu_groups, null);
                 var window = new PopupWindow(layout, WindowManagerLayoutParams.WrapContent,
@@ -46,21 +46,21 @@ namespace A1207AndroidApp.Fragments
                 window.OutsideTouchable = true;
                 
                 var btnAdd = layout.FindViewById<TextView>(Resource.Id.button_add_group);
-                btnAdd.Click += (sender, e) =>
+                btnAdd.Click += (sender, args) =>
                 {   
                     AddNewGroup();
                     window.Dismiss();
                 };
 
                 var btnDelete = layout.FindViewById<TextView>(Resource.Id.button_delete_group);
-                btnDelete.Click += (sender, e) =>
+                btnDelete.Click += (sender, args) =>
                 {
                     DeleteSelectedGroup();
                     window.Dismiss();
                 };
 
                 var btnDeleteAll = layout.FindViewById<TextView>(Resource.Id.button_delete_all_group);
-                btnDeleteAll.Click += (sender, e) =>
+                btnDeleteAll.Click += (sender, args) =>
                 {
                     DeleteAllGroups();
                     window.Dismiss();
@@ -75,7 +75,7 @@ namespace A1207AndroidApp.Fragments
             }
                 
             var menuCell = view.FindViewById<ImageView>(Resource.Id.image_menu_cell);
-            menuCell.Click += (sender, e) =>
+            menuCell.Click += (s, e) =>
             {
                 var layout = inflater.Inflate(Resource.Layout.layout_menu_cells, null);
                 var window = new PopupWindow(layout, WindowManagerLayoutParams.WrapContent,
@@ -83,28 +83,28 @@ namespace A1207AndroidApp.Fragments
                 window.OutsideTouchable = true;
                 
                 var btnEdit = layout.FindViewById<TextView>(Resource.Id.button_edit);
-                btnEdit.Click += (sender, e) =>
+                btnEdit.Click += (sender, args) =>
                 {
                     ToggleEditCell();
                     window.Dismiss();
                 };
 
                 var btnAscan = layout.FindViewById<TextView>(Resource.Id.button_ascan);
-                btnAscan.Click += (sender, e) =>
+                btnAscan.Click += (sender, args) =>
                 {
                     RequestForAscanViewEvent?.Invoke();
                     window.Dismiss();
                 };
 
                 var btnDelete = layout.FindViewById<TextView>(Resource.Id.button_delete);
-                btnDelete.Click += (sender, e) =>
+                btnDelete.Click += (sender, args) =>
                 {
                     DeleteSelectedCell();
                     window.Dismiss();
                 };
 
                 var btnDeleteAll = layout.FindViewById<TextView>(Resource.Id.button_delete_all_cell);
-                btnDeleteAll.Click += (sender, e) =>
+                btnDeleteAll.Click += (sender, args) =>
                 {
                     DeleteAllCells();
                     window.Dismiss();
@@ -187,12 +187,12 @@ namespace A1207AndroidApp.Fragments
             var builder = new AlertDialog.Builder(_context);
             builder.SetMessage(_context.GetText((Resource.String.dialog_delete_selected_group_message)));
             builder.SetCancelable(true);
-            builder.SetNegativeButton(_context.GetText(Resource.String.dialog_no), delegate(object sender, DialogClickEventArgs e)
+            builder.SetNegativeButton(_context.GetText(Resource.String.dialog_no), delegate(object sender, DialogClickEventArgs args)
             {
                 ((AlertDialog)sender).Cancel();
             });
             
-            builder.SetPositiveButton(_context.GetText(Resource.String.dialog_yes), delegate(object sender, DialogClickEventArgs e)
+            builder.SetPositiveButton(_context.GetText(Resource.String.dialog_yes), delegate(object sender, DialogClickEventArgs args)
             {
                 // Cleared before removal, so the group's contents are released while it is still
                 // reachable by index.
@@ -229,12 +229,12 @@ namespace A1207AndroidApp.Fragments
             var builder = new AlertDialog.Builder(_context);
             builder.SetMessage(_context.GetText((Resource.String.dialog_delete_all_group_message)));
             builder.SetCancelable(true);
-            builder.SetNegativeButton(_context.GetText(Resource.String.dialog_no), delegate(object sender, DialogClickEventArgs e)
+            builder.SetNegativeButton(_context.GetText(Resource.String.dialog_no), delegate(object sender, DialogClickEventArgs args)
             {
                 ((AlertDialog)sender).Cancel();
             });
             
-            builder.SetPositiveButton(_context.GetText(Resource.String.dialog_yes), delegate(object sender, DialogClickEventArgs e)
+            builder.SetPositiveButton(_context.GetText(Resource.String.dialog_yes), delegate(object sender, DialogClickEventArgs args)
             {
                 foreach (var group in MeasureData.Items)
                 {
@@ -290,12 +290,12 @@ namespace A1207AndroidApp.Fragments
             var builder = new AlertDialog.Builder(_context);
             builder.SetMessage(_context.GetText(Resource.String.dialog_delete_selected_cell_message));
             builder.SetCancelable(true);
-            builder.SetNegativeButton(_context.GetText(Resource.String.dialog_no), delegate(object sender, DialogClickEventArgs e)
+            builder.SetNegativeButton(_context.GetText(Resource.String.dialog_no), delegate(object sender, DialogClickEventArgs args)
             {
                 ((AlertDialog)sender).Cancel();
             });
             
-            builder.SetPositiveButton(_context.GetText(Resource.String.dialog_yes), delegate(object sender, DialogClickEventArgs e)
+            builder.SetPositiveButton(_context.GetText(Resource.String.dialog_yes), delegate(object sender, DialogClickEventArgs args)
             {
                 MeasureData.Items[MeasureData.Group].Cells[MeasureData.Cell].Clear();
                 MeasureData.Items[MeasureData.Group].Cells.RemoveAt(MeasureData.Cell);
@@ -331,12 +331,12 @@ namespace A1207AndroidApp.Fragments
             var builder = new AlertDialog.Builder(_context);
             builder.SetMessage(_context.GetText(Resource.String.dialog_delete_all_cell_message));
             builder.SetCancelable(true);
-            builder.SetNegativeButton(_context.GetText(Resource.String.dialog_no), delegate(object sender, DialogClickEventArgs e)
+            builder.SetNegativeButton(_context.GetText(Resource.String.dialog_no), delegate(object sender, DialogClickEventArgs args)
             {
                 ((AlertDialog)sender).Cancel();
             });
             
-            builder.SetPositiveButton(_context.GetText(Resource.String.dialog_yes), delegate(object sender, DialogClickEventArgs e)
+            builder.SetPositiveButton(_context.GetText(Resource.String.dialog_yes), delegate(object sender, DialogClickEventArgs args)
             {
                 foreach (var cell in MeasureData.Items[MeasureData.Group].Cells)
                 {

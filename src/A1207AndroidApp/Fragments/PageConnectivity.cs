@@ -187,7 +187,7 @@ namespace A1207AndroidApp.Fragments
             base.OnViewCreated(view, savedInstanceState);
 
             _refresh = view.FindViewById<ImageView>(Resource.Id.image_refresh);
-            _refresh.Click += (sender, e) => { Update(); };
+            _refresh.Click += (sender, args) => { Update(); };
 
             _listDevices = view.FindViewById<ListView>(Resource.Id.listview_devices_list);
             _listDevices.Adapter = new DeviceAdapter(Activity, new List<Device>());
